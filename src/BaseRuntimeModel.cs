@@ -160,16 +160,14 @@ namespace ZALDELIA
         public virtual void ProcessRefreshUIs() { Debug.LogWarningFormat("BaseRuntimeModel.ProcessRefreshUIs() is not reimplemented for {0}", GetType()); }
 
         /// <summary>
-        /// Once shouldUpdate is already true, nothing is compared or copied and true is returned,
-        /// so later fields in a chain of calls keep their old local values.
+        /// Copies the remote value when it differs; shouldUpdate stays true once any field in a
+        /// chain of calls changed.
         /// </summary>
         protected bool UpdateIfNeeded(ref bool shouldUpdate, ref string localArg, string remoteArg)
         {
-            if (shouldUpdate) return true;
-
             bool result = localArg != remoteArg;
 
-            shouldUpdate = result;
+            shouldUpdate |= result;
             if(localArg != remoteArg) { localArg = remoteArg; }
 
             return result;
@@ -177,11 +175,9 @@ namespace ZALDELIA
 
         protected bool UpdateIfNeeded(ref bool shouldUpdate, ref List<string> localArg, List<string> remoteArg)
         {
-            if (shouldUpdate) return true;
-
             bool result = ListsDifferent(localArg, remoteArg);
 
-            shouldUpdate = result;
+            shouldUpdate |= result;
             // The remote list reference is stored, not a copy; later edits to the remote list show
             // up locally.
             if (result) { localArg = remoteArg; }
@@ -191,11 +187,9 @@ namespace ZALDELIA
 
         protected bool UpdateIfNeeded(ref bool shouldUpdate, ref Dictionary<string, string> localArg, Dictionary<string, string> remoteArg)
         {
-            if (shouldUpdate) return true;
-
             bool result = DictionariesDifferent(localArg, remoteArg);
 
-            shouldUpdate = result;
+            shouldUpdate |= result;
             if (result) { localArg = remoteArg; }
 
             return result;

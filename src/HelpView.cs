@@ -216,6 +216,7 @@ namespace ZALDELIA {
         }
 
         void Update() {
+            if(!Displaying) { return; }
             // touchCount stays above zero while a finger is held, so a held touch advances once
             // each time the 0.5-second guard clears.
             if(Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButtonUp(0) || Input.GetMouseButtonUp(1) || Input.touchCount > 0) {

@@ -70,14 +70,14 @@ namespace ZALDELIA
 
         /// <summary>
         /// Pushes onto the singleton's stack rather than this instance's. With showNow left true,
-        /// inShowAction must not be null.
+        /// onShow must not be null.
         /// </summary>
-        public void AddToViewStackAndShow(int inViewTypeId, BasePresenter inPresenter, Action<object[]> inShowAction, Action<object[]> inHideAction, bool inIgnoreBackCommand = false, bool showNow = true)
+        public void AddToViewStackAndShow(int viewType, BasePresenter presenter, Action<object[]> onShow, Action<object[]> onHide, bool inIgnoreBackCommand = false, bool showNow = true)
         {
-            I.ViewStack.Push(new ViewStackData(inViewTypeId, inPresenter, inShowAction, inHideAction, inIgnoreBackCommand));
+            I.ViewStack.Push(new ViewStackData(viewType, presenter, onShow, onHide, inIgnoreBackCommand));
             if (showNow)
             {
-                inShowAction(null);
+                onShow(null);
             }
         }
         /// <summary>

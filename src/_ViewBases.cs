@@ -60,9 +60,9 @@ namespace ZALDELIA
             }
         }
 
-        public void InitializeListView(BasePresenter presenter, object dataSource, string entryKey, object entryArg, UnityEngine.Events.UnityAction entryAction)
+        public void InitializeListView(BasePresenter presenter, object rc, string prefabName, object cardInstanceType = null, UnityEngine.Events.UnityAction onClick = null)
         {
-            if (dataSource == null)
+            if (rc == null)
             {
                 Debug.LogErrorFormat("BaseView.InitializeListView: dataSource is null for: {0}", gameObject.GetScenePath());
                 return;
@@ -75,10 +75,10 @@ namespace ZALDELIA
 
             // A List is wrapped in a new ReactiveCollection, so later changes to that List are not
             // observed.
-            if (dataSource is ReactiveCollection<BaseRuntimeModel>)
-                dataSourceRC = dataSource as ReactiveCollection<BaseRuntimeModel>;
-            else if (dataSource is List<BaseRuntimeModel>)
-                dataSourceRC = (dataSource as List<BaseRuntimeModel>).ToReactiveCollection();
+            if (rc is ReactiveCollection<BaseRuntimeModel>)
+                dataSourceRC = rc as ReactiveCollection<BaseRuntimeModel>;
+            else if (rc is List<BaseRuntimeModel>)
+                dataSourceRC = (rc as List<BaseRuntimeModel>).ToReactiveCollection();
 
             if(dataSourceRC == null)
             {
@@ -86,9 +86,9 @@ namespace ZALDELIA
                 return;
             }
 
-            _entryKey = entryKey;
-            _entryArg = entryArg;
-            _entryAction = entryAction;
+            _entryKey = prefabName;
+            _entryArg = cardInstanceType;
+            _entryAction = onClick;
 
             _subscriptions.AddRange(new IDisposable[]
             {

@@ -101,7 +101,7 @@ namespace ZALDELIA.Solvivia
 
             // The list stays invisible until every group is built, so partial groups never flash
             // on screen.
-            CanvasGroup().alpha = 0;
+            this.CanvasGroup().alpha = 0;
 
             // Saints //
            List<BaseRuntimeModel> saintRuntimes = dataSourceRC.Where(brm => (brm as CardBaseRuntimeModel).CardType == "Saint").ToList();
@@ -162,7 +162,7 @@ namespace ZALDELIA.Solvivia
             if (waitingGO != null)
                 waitingGO.SetActive(false);
 
-            CanvasGroup().alpha = 1;
+            this.CanvasGroup().alpha = 1;
 
             // Set only after every group coroutine has finished.
             Populated = true;

@@ -29,14 +29,14 @@ namespace ZALDELIA.Solvivia
 		public GroupInstance GroupInstance { get; set; }
 
 		/// <summary>
-		/// The group view is refreshed only while it is active and enabled.
+		/// The group view is refreshed only while it is active and enabled and shows this group.
 		/// </summary>
 		public override void ProcessRefreshUIs()
 		{
 			if( GroupInstance != null ) {
 				GroupInstance.Refresh();
 			}
-			if( PlayPresenter.I.groupView.isActiveAndEnabled ) {
+			if( PlayPresenter.I.groupView.isActiveAndEnabled && AppManager.CurrentGroup == this ) {
 				PlayPresenter.I.groupView.Refresh();
 			}
 		}

@@ -25,7 +25,7 @@ namespace ZALDELIA.Solvivia {
         /// position. The action is invoked with args, and then the menu view is reset, so every
         /// entry closes the menu after running.
         /// </summary>
-        public static MenuInstance GetMenuInstance(RectTransform parent, string text, Action<object[]> action, object[] args, bool enableInteraction = true) {
+        public static MenuInstance GetMenuInstance(RectTransform parent, string text, Action<object[]> action, object[] args = null, bool enableInteraction = true) {
             var instance = PoolManager.I.GetPooler("Menu").Pop<MenuInstance>();
 
             instance.RectTransform().SetParent(parent, false);
