@@ -25,8 +25,13 @@ namespace SolviviaHost
 
         public bool Quit { get; private set; }
 
+        /// <summary>
+        /// dataDir is persistentDataPath, dbFile the database stand-in's file (SOLVIVIA_DB), accountsFile the sign-in
+        /// stand-in's accounts (default dbFile + ".accounts.json"). With settle false the caller runs the first frames
+        /// itself (to see the loading overlay).
+        /// </summary>
         public HostSession(string dataDir, string dbFile, int width = 1080, int height = 1920, float dpi = 420,
-            string accountsFile = null, RuntimePlatform platform = RuntimePlatform.Android)
+            string accountsFile = null, RuntimePlatform platform = RuntimePlatform.Android, bool settle = true)
         {
             dataDir = Path.GetFullPath(dataDir);
             dbFile = Path.GetFullPath(dbFile);
@@ -46,7 +51,7 @@ namespace SolviviaHost
             Scenes.Register(_server.ContentUrl, _server.AuthUrl, "stand-in-key");
 
             EngineHost.LoadScene("start");
-            Settle();
+            if (settle) Settle();
         }
 
         public void Dispose()
@@ -81,22 +86,21 @@ namespace SolviviaHost
         }
 
         /// <summary>
-        /// Runs frames for the given game time, then, while a coroutine waits on an unfinished AsyncOperation
-        /// (EngineHost.Busy), more frames with a few ms of real time each, for at most 30 s of real time.
+        /// Runs frames for the given game time, then more in steps of half a second (a few ms of real time per
+        /// frame) until no coroutine waits on an unfinished AsyncOperation (EngineHost.Busy) and the screen did not
+        /// change during the last step; at most 30 s of real time.
         /// </summary>
         public static void SettleEngine(float seconds = 1f)
         {
             RunFrames(seconds, 1);
             var watch = Stopwatch.StartNew();
-            while (EngineHost.Busy && watch.Elapsed.TotalSeconds < 30)
+            string before = Views();
+            while (watch.Elapsed.TotalSeconds < 30)
             {
-                while (EngineHost.Busy && watch.Elapsed.TotalSeconds < 30)
-                {
-                    EngineHost.Frame(FrameDelta());
-                    Thread.Sleep(5);
-                }
-                // let what follows the wait run (it may start the next request)
-                RunFrames(0.5f, 1);
+                RunFrames(0.5f, EngineHost.Busy ? 5 : 1);
+                string after = Views();
+                if (!EngineHost.Busy && after == before) break;
+                before = after;
             }
         }
 
@@ -139,9 +143,10 @@ namespace SolviviaHost
             }
         }
 
+        /// <summary>Settles after a command that did something; a command that printed an error changed nothing.</summary>
         string Settled(string result)
         {
-            Settle();
+            if (result.Length == 0) Settle();
             return result;
         }
 
@@ -348,6 +353,12 @@ namespace SolviviaHost
         /// </summary>
         public string Screen()
         {
+            return Views() + "target frame rate: " + Application.targetFrameRate;
+        }
+
+        /// <summary>The views part of Screen().</summary>
+        static string Views()
+        {
             var sb = new StringBuilder();
             GameObject canvas = Root(CanvasName);
             if (canvas == null || !canvas.activeInHierarchy)
@@ -367,7 +378,6 @@ namespace SolviviaHost
                     Node(sb, view, SegmentName(view), false);
                 }
             }
-            sb.Append("target frame rate: " + Application.targetFrameRate);
             return sb.ToString();
         }
 
@@ -412,7 +422,9 @@ namespace SolviviaHost
             Button button = t.GetComponent<Button>();
             if (button != null && button.enabled)
             {
-                string label = string.Join(" ", VisibleTexts(t));
+                var labels = new List<string>();
+                CollectTexts(t, labels, true);
+                string label = string.Join(" | ", labels);
                 sb.AppendLine("button " + path + (label.Length > 0 ? ": " + label : "") + (button.interactable ? "" : " (disabled)"));
                 inButton = true;
             }
@@ -457,17 +469,20 @@ namespace SolviviaHost
         static List<string> VisibleTexts(Transform t)
         {
             var texts = new List<string>();
-            CollectTexts(t, texts);
+            CollectTexts(t, texts, false);
             return texts;
         }
 
-        static void CollectTexts(Transform t, List<string> texts)
+        /// <summary>With skipNestedButtons, the texts of buttons below t are left out (a button's own label).</summary>
+        static void CollectTexts(Transform t, List<string> texts, bool skipNestedButtons)
         {
             TextMeshProUGUI text = t.GetComponent<TextMeshProUGUI>();
             if (text != null && text.enabled && !string.IsNullOrEmpty(text.text)) texts.Add(Flat(text.text));
             foreach (Transform c in Children(t))
             {
-                if (Shown(c)) CollectTexts(c, texts);
+                if (!Shown(c)) continue;
+                if (skipNestedButtons && c.GetComponent<Button>() != null) continue;
+                CollectTexts(c, texts, skipNestedButtons);
             }
         }
 

@@ -103,7 +103,9 @@ namespace ZALDELIA.Solvivia
                 GeneralPresenter.I.PresentLoadingOverlay("DOWNLOADING DATA", 0f, "0%");
                 for (int i = 0; i < toFetch.Length; i++)
                 {
-                    yield return StartCoroutine(CRDownloadFile(toFetch[i], Path.Combine(Application.persistentDataPath, toFetch[i])));
+                    UnityWebRequest www = UnityWebRequest.Get(contentUrl + toFetch[i]);
+                    yield return www.SendWebRequest();
+                    KeepDownload(www, Path.Combine(Application.persistentDataPath, toFetch[i]));
                     float progress = (i + 1) / (float)toFetch.Length;
                     GeneralPresenter.I.UpdateLoadingOverlay("DOWNLOADING DATA", progress, PercentText(progress));
                 }
@@ -111,7 +113,10 @@ namespace ZALDELIA.Solvivia
 
             ReadContent();
 
-            yield return StartCoroutine(CRDownloadPackages(false, true));
+            // Stepped here rather than started, so no frame passes between its requests and what
+            // follows them.
+            IEnumerator packages = CRDownloadPackages(false, true);
+            while (packages.MoveNext()) yield return packages.Current;
 
             ReadPlayerData();
 
@@ -122,15 +127,12 @@ namespace ZALDELIA.Solvivia
         /// <summary>
         /// Writes the file only when the host answered it; otherwise the local copy stays.
         /// </summary>
-        IEnumerator CRDownloadFile(string remotePath, string localPath)
+        static void KeepDownload(UnityWebRequest www, string localPath)
         {
-            UnityWebRequest www = UnityWebRequest.Get(contentUrl + remotePath);
-            yield return www.SendWebRequest();
-
             if (www.isNetworkError || www.isHttpError)
             {
-                Debug.LogWarningFormat("ContentManager: couldn't download {0}: {1}", remotePath, www.error);
-                yield break;
+                Debug.LogWarningFormat("ContentManager: couldn't download {0}: {1}", www.url, www.error);
+                return;
             }
 
             File.WriteAllBytes(localPath, www.downloadHandler.data);
@@ -289,7 +291,9 @@ namespace ZALDELIA.Solvivia
             for (int i = 0; i < toFetch.Length; i++)
             {
                 string zipPath = Path.Combine(Application.persistentDataPath, toFetch[i].image + ".zip");
-                yield return StartCoroutine(CRDownloadFile("images/" + Uri.EscapeDataString(toFetch[i].image) + ".zip", zipPath));
+                UnityWebRequest www = UnityWebRequest.Get(contentUrl + "images/" + Uri.EscapeDataString(toFetch[i].image) + ".zip");
+                yield return www.SendWebRequest();
+                KeepDownload(www, zipPath);
 
                 if (File.Exists(zipPath))
                 {
@@ -492,6 +496,10 @@ namespace ZALDELIA.Solvivia
                     // The constructor joins the saint to its group in groupsRC.
                     saint = new PlayerSaintRuntimeModel(null, saintJsonModel);
                     playerSaintsRC.Add(saint);
+                }
+                else if (!group.PlayerSaintsRC.Contains(saint))
+                {
+                    group.PlayerSaintsRC.Add(saint);
                 }
                 saint.UpdateWithFBData(saintFirebaseModel);
             }
