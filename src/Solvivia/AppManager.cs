@@ -122,6 +122,8 @@ namespace ZALDELIA.Solvivia
 
                 I.SetCurrentUser(user);
                 FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(muid).Child("email").SetValueAsync(validatedUserEmail);
+                FirebaseDatabase.DefaultInstance.GetReference("users").Child(muid).Child("groupIds").ChildAdded += ContentManager.I.User_GroupIDs_ChildAdded;
+                FirebaseDatabase.DefaultInstance.GetReference("users").Child(muid).Child("groupIds").ChildRemoved += ContentManager.I.User_GroupIDs_ChildRemoved;
 
                 PlayerPrefs.SetString("APOC_userId", muid);
                 PlayerPrefs.Save();
