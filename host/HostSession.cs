@@ -41,6 +41,13 @@ namespace SolviviaHost
             Environment.SetEnvironmentVariable("SOLVIVIA_DB", dbFile);
             EngineHost.Reset();
             Firebase.Database.FirebaseDatabase.ResetStandIn();
+            // a new run of the app: its selections start empty, as in a fresh process
+            ZALDELIA.Solvivia.AppManager.CurrentUser = null;
+            ZALDELIA.Solvivia.AppManager.CurrentGroup = null;
+            ZALDELIA.Solvivia.AppManager.CurrentPlayerSaint = null;
+            ZALDELIA.Solvivia.AppManager.CurrentChapter = null;
+            ZALDELIA.Solvivia.AppManager.CurrentMission = null;
+            ZALDELIA.Solvivia.AppManager.CurrentCard = null;
             EngineHost.PersistentDataPath = dataDir;
             EngineHost.SetScreen(width, height, dpi);
             EngineHost.Platform = platform;
@@ -87,8 +94,8 @@ namespace SolviviaHost
 
         /// <summary>
         /// Runs frames for the given game time, then more in steps of half a second (a few ms of real time per
-        /// frame) until no coroutine waits on an unfinished AsyncOperation (EngineHost.Busy) and the screen did not
-        /// change during the last step; at most 30 s of real time.
+        /// frame) until no coroutine waits on an unfinished AsyncOperation (EngineHost.Busy) before or after the last
+        /// step and the screen did not change during it; at most 30 s of real time.
         /// </summary>
         public static void SettleEngine(float seconds = 1f)
         {
@@ -97,9 +104,11 @@ namespace SolviviaHost
             string before = Views();
             while (watch.Elapsed.TotalSeconds < 30)
             {
-                RunFrames(0.5f, EngineHost.Busy ? 5 : 1);
+                bool busy = EngineHost.Busy;
+                RunFrames(0.5f, busy ? 5 : 1);
                 string after = Views();
-                if (!EngineHost.Busy && after == before) break;
+                // busy at the step's start: a request that finished meanwhile is resumed by the next step's frames
+                if (!busy && !EngineHost.Busy && after == before) break;
                 before = after;
             }
         }
@@ -163,7 +172,8 @@ namespace SolviviaHost
             if (blocked != null) return "error: tap " + path + ": blocked by " + blocked;
 
             EngineHost.Tap(ScreenPos(go.transform));
-            button.onClick.Invoke();
+            // as Unity's event system does, inside main-loop work: continuations the click starts come back to the main loop
+            EngineHost.RunOnMain(() => button.onClick.Invoke());
             return "";
         }
 
@@ -204,8 +214,11 @@ namespace SolviviaHost
             string blocked = BlockingGroup(go.transform);
             if (blocked != null) return "error: type " + path + ": blocked by " + blocked;
 
-            input.Select();
-            input.text = text;
+            EngineHost.RunOnMain(() =>
+            {
+                input.Select();
+                input.text = text;
+            });
             return "";
         }
 

@@ -254,7 +254,7 @@ namespace ZALDELIA.Solvivia
                 AppManager.CurrentGroup.GroupData.SaveToDB();
 
                 ViewStackManager.I.NavigateBack();
-                Refresh();
+                AppManager.CurrentGroup.RefreshUIs();
             }
         }
 
@@ -271,7 +271,7 @@ namespace ZALDELIA.Solvivia
                 AppManager.CurrentGroup.GroupData.SaveToDB();
 
                 ViewStackManager.I.NavigateBack();
-                Refresh();
+                AppManager.CurrentGroup.RefreshUIs();
             }
         }
     }

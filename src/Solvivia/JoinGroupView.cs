@@ -92,7 +92,7 @@ namespace ZALDELIA.Solvivia
             {
                 if (ds.Value == null)
                 {
-                    // The overlay is not hidden on this path; only the message is shown.
+                    GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk(
                             "Join Play Group Error",
                             string.Format("No group was found with the share key:\r\n{0}\r\n\r\nPlease try again.", _shareKey)

@@ -216,11 +216,12 @@ namespace ZALDELIA.Solvivia
 
 		public void PresentSaint()
 		{
-			// PlayerSaintView is presented before the card list is filled, presumably so the
-			// list's layout is active while items are created.
+			// PlayerSaintView is turned on before the card list is filled, so the list's layout is
+			// active while items are created; its Present comes from onShow after the background,
+			// so its first-run help is not left under the background.
 			if (!this.playerSaintCardsListView.Populated)
 			{
-				this.playerSaintView.Present();
+				this.playerSaintView.CanvasGroup().TurnOn();
 
 				this.playerSaintCardsListView.InitializeCardListView(
 					this,
