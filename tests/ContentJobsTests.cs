@@ -23,7 +23,7 @@ public class ContentJobsTests
         "Gifts", "Threats", "True Threats", "Structures", "Archetypes", "Enduring Fragments", "Missions" };
 
     /// <summary>A signed-up user on the main screen, its first-run tips closed.</summary>
-    static Host Main(string email)
+    static Host OnMainScreen(string email)
     {
         var h = new Host();
         h.SignUp(email);
@@ -34,7 +34,7 @@ public class ContentJobsTests
     /// <summary>Main → new group → new saint (Sister Maren) → its screen; tips closed.</summary>
     static Host ToSaint(string email)
     {
-        var h = Main(email);
+        var h = OnMainScreen(email);
         Do(h, "tap Main View/Play groups button", "key Escape", "key Escape", "tap All Groups View/Add group button",
             "tap All Groups View/Groups null/Contents null/Placeholder(Clone)#0/Group(Clone)", "key Escape", "key Escape",
             "tap Group View/Add saint button", "tap " + G + "/Placeholder(Clone)#0/Card(Clone)/Background image/Edit button",
@@ -159,7 +159,7 @@ public class ContentJobsTests
     [Fact]
     public void J8_Gallery_CardsUnderTypeHeaders_HeaderToggles_CollapseClosesAll()
     {
-        using var h = Main("j8@test.io");
+        using var h = OnMainScreen("j8@test.io");
         string s = Do(h, "tap Main View/Gallery button");
         Assert.Equal(Headers, Rows(s, G));
 
@@ -207,7 +207,7 @@ public class ContentJobsTests
     [Fact]
     public void J10_QuickReference_TextWithIcons_HintWithoutFile_PdfOpensRulebook()
     {
-        using var h = Main("j10@test.io");
+        using var h = OnMainScreen("j10@test.io");
         string s = Do(h, "tap Main View/Menu button", "tap " + M + "/Menu(Clone)#3");
         Assert.Equal("Quick Reference View", TopView(s));
         Assert.Contains("text: ROUND\\n1. Draw up to your <color=white><sprite name=\"spr inline icon hand size\"></color>.", s);
@@ -226,7 +226,7 @@ public class ContentJobsTests
     [Fact]
     public void J11_Menus_OwnOptionsPerScreen_PdfsAndBugReportAskFirst()
     {
-        using var h = Main("j11@test.io");
+        using var h = OnMainScreen("j11@test.io");
         string[] play = { "See Help", "Quick Reference", "Download PDFs", "Report a Bug" };
         Assert.Equal(new[] { "Re-Download Data", "Re-Download\\nImage Packages", "See Help", "Quick Reference", "Download PDFs", "Report a Bug", "Logout" },
             Options(Do(h, "tap Main View/Menu button")));
@@ -259,7 +259,7 @@ public class ContentJobsTests
     [Fact]
     public void J12_ReDownload_DataWithProgressShowsNewContent_ImagePackagesAfterYes()
     {
-        var h = Main("j12@test.io");
+        var h = OnMainScreen("j12@test.io");
         try
         {
             File.WriteAllText(Data(h, "database.json"), File.ReadAllText(Data(h, "database.json")).Replace("Sister Maren", "Sister Stale"));
