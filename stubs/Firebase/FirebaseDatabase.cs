@@ -308,8 +308,6 @@ namespace Firebase.Database
 
         public bool Exists { get { return _node != null; } }
 
-        public long ChildrenCount { get { return (_node as SortedDictionary<string, object>)?.Count ?? 0; } }
-
         public IEnumerable<DataSnapshot> Children
         {
             get
@@ -325,11 +323,6 @@ namespace Firebase.Database
         {
             string[] segments = Tree.Split(path);
             return new DataSnapshot(segments.Length == 0 ? Key : segments[segments.Length - 1], Tree.Get(_node, segments));
-        }
-
-        public bool HasChild(string path)
-        {
-            return Tree.Get(_node, Tree.Split(path)) != null;
         }
     }
 

@@ -83,12 +83,6 @@ namespace UnityEngine
             Resources.registered[path] = asset;
         }
 
-        /// <summary>Names a layer for LayerMask.NameToLayer.</summary>
-        public static void RegisterLayer(string name, int layer)
-        {
-            LayerMask.layers[name] = layer;
-        }
-
         /// <summary>Marks the object and its children as an asset: in no scene, no messages, not found by
         /// Find or FindObjectsOfType. Instantiate makes live copies of it.</summary>
         public static GameObject MakePrefab(GameObject go)
@@ -187,7 +181,6 @@ namespace UnityEngine
             Engine.Reset();
             Input.Reset();
             Resources.registered.Clear();
-            LayerMask.layers.Clear();
             PlayerPrefs.Forget();
             OpenedUrls.Clear();
             Application.targetFrameRate = -1;

@@ -102,7 +102,6 @@ namespace UnityEngine
             get { return _held.Count > 0 || _mouseDown[0]; }
         }
 
-        public static bool GetMouseButtonDown(int button) { return button >= 0 && button < 3 && _mouseDown[button]; }
         public static bool GetMouseButtonUp(int button) { return button >= 0 && button < 3 && _mouseUp[button]; }
 
         public static Vector3 mousePosition

@@ -15,7 +15,6 @@ namespace UnityEngine
 
     public static class SleepTimeout
     {
-        public const int NeverSleep = -1;
         public const int SystemSetting = -2;
     }
 
@@ -141,13 +140,10 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        internal static readonly Dictionary<string, int> layers = new Dictionary<string, int>();
-
-        /// <summary>-1 unless the host registered the layer (EngineHost.RegisterLayer).</summary>
+        /// <summary>No named layers are defined here, so every name gives -1.</summary>
         public static int NameToLayer(string layerName)
         {
-            int layer;
-            return layerName != null && layers.TryGetValue(layerName, out layer) ? layer : -1;
+            return -1;
         }
     }
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         class Store
         {
             public Dictionary<string, int> ints = new Dictionary<string, int>();
-            public Dictionary<string, float> floats = new Dictionary<string, float>();
             public Dictionary<string, string> strings = new Dictionary<string, string>();
         }
 
@@ -53,7 +52,6 @@ namespace UnityEngine
         static void Remove(string key)
         {
             Data.ints.Remove(key);
-            Data.floats.Remove(key);
             Data.strings.Remove(key);
         }
 
@@ -61,12 +59,6 @@ namespace UnityEngine
         {
             Remove(key);
             Data.ints[key] = value;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Remove(key);
-            Data.floats[key] = value;
         }
 
         public static void SetString(string key, string value)
@@ -81,26 +73,10 @@ namespace UnityEngine
             return Data.ints.TryGetValue(key, out value) ? value : defaultValue;
         }
 
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            float value;
-            return Data.floats.TryGetValue(key, out value) ? value : defaultValue;
-        }
-
         public static string GetString(string key, string defaultValue = "")
         {
             string value;
             return Data.strings.TryGetValue(key, out value) ? value : defaultValue;
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Data.ints.ContainsKey(key) || Data.floats.ContainsKey(key) || Data.strings.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Remove(key);
         }
 
         public static void DeleteAll()

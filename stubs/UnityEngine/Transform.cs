@@ -94,12 +94,6 @@ namespace UnityEngine
             return gameObject.scene != null ? gameObject.scene.roots : null;
         }
 
-        public int GetSiblingIndex()
-        {
-            IList list = Siblings();
-            return list == null ? 0 : list.IndexOf(ReferenceEquals(parentInternal, null) ? (object)gameObject : this);
-        }
-
         public void SetSiblingIndex(int index)
         {
             IList list = Siblings();
@@ -165,11 +159,6 @@ namespace UnityEngine
         {
             get { return m_LocalRotation; }
             set { m_LocalRotation = value; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return ReferenceEquals(parentInternal, null) ? m_LocalRotation : parentInternal.rotation * m_LocalRotation; }
         }
 
         public Vector3 localScale

@@ -28,7 +28,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         protected Color m_Color = Color.white;
-        public bool raycastTarget = true;
 
         public virtual Color color
         {
