@@ -168,7 +168,7 @@ namespace SolviviaHost
             Button button = go.GetComponent<Button>();
             if (button == null) return "error: tap " + path + ": no Button";
             if (!button.interactable) return "error: tap " + path + ": button not interactable";
-            string blocked = BlockingGroup(go.transform);
+            string blocked = BlockingGroup(go.transform) ?? Covered(go.transform);
             if (blocked != null) return "error: tap " + path + ": blocked by " + blocked;
 
             EngineHost.Tap(ScreenPos(go.transform));
@@ -343,6 +343,16 @@ namespace SolviviaHost
             return null;
         }
 
+        /// <summary>"the Background View" when the object's view lies under the shown full-screen background, else null.</summary>
+        static string Covered(Transform t)
+        {
+            while (t.parent != null && t.parent.name != CanvasName) t = t.parent;
+            if (t.parent == null || t.name == "Background View") return null;
+            Transform background = t.parent.Find("Background View");
+            bool above = background != null && Shown(background) && background.GetSiblingIndex() > t.GetSiblingIndex();
+            return above ? "the Background View" : null;
+        }
+
         static Vector2 ScreenPos(Transform t)
         {
             // the canvas is a screen-space overlay: world position is in screen pixels
@@ -361,7 +371,8 @@ namespace SolviviaHost
         #region screen
 
         /// <summary>
-        /// What a user sees: the visible views under "/Main Canvas" top first, each with its visible texts,
+        /// What a user sees: the visible views under "/Main Canvas" top first, down to the full-screen
+        /// background, each with its visible texts,
         /// input fields, buttons, images with a sprite and list rows; then the target frame rate.
         /// </summary>
         public string Screen()
@@ -389,6 +400,8 @@ namespace SolviviaHost
                     bool inert = cg != null && (!cg.interactable || !cg.blocksRaycasts);
                     sb.AppendLine("== " + view.name + " ==" + (inert ? " (not interactable)" : ""));
                     Node(sb, view, SegmentName(view), false);
+                    // the background is a full-screen image: the views under it are covered
+                    if (view.name == "Background View") break;
                 }
             }
             return sb.ToString();

@@ -159,8 +159,9 @@ public class GroupJobsTests
 
         Assert.Contains("== Card Examine View ==", h.Do("tap Group View/Group splash image"));
         Assert.Equal("Raise the Bells", AppManager.CurrentCard.DisplayName);
+        const string tip = "tap Card Examine Help View/Button click through";
         Assert.Equal(new[] { "New Play Group | No Saints Yet | The Drowned Choir : Raise the Bells" },
-            RowTexts(h.Do("tap Card Examine View/Back button", "tap Group View/Back button"), "All Groups View/"));
+            RowTexts(h.Do(tip, tip, "tap Card Examine View/Back button", "tap Group View/Back button"), "All Groups View/"));
     }
 
     [Fact]

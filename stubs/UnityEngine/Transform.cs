@@ -94,6 +94,12 @@ namespace UnityEngine
             return gameObject.scene != null ? gameObject.scene.roots : null;
         }
 
+        public int GetSiblingIndex()
+        {
+            IList list = Siblings();
+            return list == null ? 0 : list.IndexOf(ReferenceEquals(parentInternal, null) ? (object)gameObject : this);
+        }
+
         public void SetSiblingIndex(int index)
         {
             IList list = Siblings();
