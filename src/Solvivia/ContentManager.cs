@@ -149,7 +149,7 @@ namespace ZALDELIA.Solvivia
         void ReadContent()
         {
             string databasePath = Path.Combine(Application.persistentDataPath, DatabaseFile);
-            _databaseModel = File.Exists(databasePath) ? ReadJson<DatabaseModel>(databasePath) : null;
+            _databaseModel = ReadJson<DatabaseModel>(databasePath);
             if (_databaseModel == null) _databaseModel = new DatabaseModel();
 
             allCardsRC.Clear();
@@ -201,7 +201,7 @@ namespace ZALDELIA.Solvivia
             }
 
             string mutationsPath = Path.Combine(Application.persistentDataPath, TemporalMutationsFile);
-            TemporalMutationsContainer container = File.Exists(mutationsPath) ? ReadJson<TemporalMutationsContainer>(mutationsPath) : null;
+            TemporalMutationsContainer container = ReadJson<TemporalMutationsContainer>(mutationsPath);
             temporalMutations = container == null
                 ? new List<TemporalMutationRuntimeModel>()
                 : container.temporalMutationJsonModels.Select(tm => new TemporalMutationRuntimeModel(tm)).ToList();
@@ -247,8 +247,12 @@ namespace ZALDELIA.Solvivia
             }
         }
 
+        /// <summary>
+        /// The file read as T, or null when it is missing or can't be read.
+        /// </summary>
         static T ReadJson<T>(string path) where T : class
         {
+            if (!File.Exists(path)) return null;
             try
             {
                 return JsonConvert.DeserializeObject<T>(File.ReadAllText(path));
@@ -371,7 +375,7 @@ namespace ZALDELIA.Solvivia
         void ReadPlayerData()
         {
             string path = Path.Combine(Application.persistentDataPath, PlayerDataFile);
-            playerDataModel = File.Exists(path) ? ReadJson<PlayerDataModel>(path) : null;
+            playerDataModel = ReadJson<PlayerDataModel>(path);
             if (playerDataModel == null) playerDataModel = new PlayerDataModel();
 
             groupsRC.Clear();
