@@ -127,14 +127,14 @@ namespace ZALDELIA
                 Screen.orientation = ScreenOrientation.AutoRotation;  
             }
             
-            AsyncOperation ao = SceneManager.LoadSceneAsync(sceneName);
+            AsyncOperation ao = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
             while (!ao.isDone)
             {
                 yield return null;
             }
 
-            // Assumes the bootstrap scene is named "start"; the main scene must be fully loaded
-            // first or the app has no scene left to show.
+            // Assumes the bootstrap scene is named "start"; the main scene is loaded beside it, so
+            // this component lives to unload it once the main scene is fully loaded.
             SceneManager.UnloadScene("start");
         }
     }

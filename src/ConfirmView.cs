@@ -70,10 +70,14 @@ namespace ZALDELIA
 
             SetSize(UIManager.I.uiSize);
 
-            // With no yes action, yes or ok just navigates back.
+            // With no yes or no action, that button just navigates back.
             if (yesAction == null)
             {
                 yesAction = (passedArgs) => { ViewStackManager.I.NavigateBack(); };
+            }
+            if (noAction == null)
+            {
+                noAction = (passedArgs) => { ViewStackManager.I.NavigateBack(); };
             }
 
             titleText.text = title;
@@ -96,7 +100,6 @@ namespace ZALDELIA
                 yesButton.gameObject.SetActive(true);
                 okButton.gameObject.SetActive(false);
 
-                // noAction has no default; pressing No with a null noAction throws.
                 noButton.onClick.SetListener(() => { noAction(null); });
                 yesButton.onClick.SetListener(() => { yesAction(null); });
             }

@@ -60,14 +60,14 @@ namespace ZALDELIA {
         #endregion
 
         /// <summary>
-        /// A duplicate is destroyed, but _instance is still set to it below, so the static
-        /// reference can point at the object being destroyed.
+        /// A duplicate is destroyed and leaves _instance and instObj as they were.
         /// </summary>
         private void Awake() {
             //singleton
             if (FindObjectsOfType(GetType()).Length > 1) {
                 Debug.LogError("Multiple instances of " + GetType() + " found. Deleting this one.");
                 Destroy(gameObject);
+                return;
             }
 
             _instance = this;
@@ -87,12 +87,12 @@ namespace ZALDELIA {
         }
 
         public void OnDisable() {
-            if (instObj != null)
+            if (instObj != null && _instance == this)
                 instObj.SetActive(false);
         }
 
         public void OnEnable() {
-            if (instObj != null)
+            if (instObj != null && _instance == this)
                 instObj.SetActive(true);
         }
 

@@ -71,7 +71,7 @@ namespace ZALDELIA {
                 if(frame != null) {
                     frame.GetComponent<CanvasGroup>().Hide();
                     // Prep for animation
-                    frame.localPosition = new Vector3(frame.localPosition.x - _xTravel, frame.localPosition.y, frame.localPosition.z);
+                    frame.localPosition = new Vector3(-_xTravel, frame.localPosition.y, frame.localPosition.z);
                 }
             }
 
@@ -106,6 +106,7 @@ namespace ZALDELIA {
             this.CanvasGroup().alpha = 1f;
             if(nextFrame != null) {
                 nextFrame.CanvasGroup().alpha = 1f; // Turn next on pre-anim
+                nextFrame.transform.localPosition = new Vector3(0f, nextFrame.transform.localPosition.y, nextFrame.transform.localPosition.z);
             }
 
             // Frame 0 becomes the outgoing frame, and the count moves to 1.
@@ -126,13 +127,14 @@ namespace ZALDELIA {
             Displaying = true;
             _frameNumber = 0;
             _prevFrame = null;
-            // A frame resting at x = 0 starts at -15, slides in to 0 and leaves toward +15.
+            // Every frame starts at x = -15, slides in to its place at 0 and leaves toward +15,
+            // so a second showing slides in as the first did.
             for (int i = 0; i < transform.childCount; i++) {
                 Transform frame = transform.Find(string.Format("Frame {0}", i));
                 if(frame != null) {
                     frame.GetComponent<CanvasGroup>().Hide();
                     // Prep for animation
-                    frame.localPosition = new Vector3(frame.localPosition.x - _xTravel, frame.localPosition.y, frame.localPosition.z);
+                    frame.localPosition = new Vector3(-_xTravel, frame.localPosition.y, frame.localPosition.z);
                 }
             }
 

@@ -32,7 +32,7 @@ namespace ZALDELIA
         #region Unity
 
         /// <summary>
-        /// A duplicate is destroyed, yet _instance and poolers are still replaced by it below.
+        /// A duplicate is destroyed and leaves _instance and its poolers as they were.
         /// </summary>
         public void Awake()
         {
@@ -41,6 +41,7 @@ namespace ZALDELIA
             {
                 Debug.LogWarning("Multiple instances of " + GetType() + " found. Deleting this one.");
                 Destroy(gameObject);
+                return;
             }
 
             _instance = this;

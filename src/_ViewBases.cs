@@ -79,6 +79,8 @@ namespace ZALDELIA
                 dataSourceRC = rc as ReactiveCollection<BaseRuntimeModel>;
             else if (rc is List<BaseRuntimeModel>)
                 dataSourceRC = (rc as List<BaseRuntimeModel>).ToReactiveCollection();
+            else
+                dataSourceRC = null;
 
             if(dataSourceRC == null)
             {
@@ -94,6 +96,9 @@ namespace ZALDELIA
             {
                 dataSourceRC.ObserveAdd().Subscribe(evt =>
                 {
+                    // Before population the entry is left to AsyncPopulate, which makes one for
+                    // every runtime then in the collection.
+                    if (!Populated) { return; }
                     CreateEntryPlaceholder(evt.Value, _entryKey);
 
                     _contentsScrollRect.normalizedPosition = new Vector2(0f, 1f);
@@ -104,7 +109,10 @@ namespace ZALDELIA
                 {
                     // Throws if the removed runtime never got a placeholder, for example while
                     // async population is still running.
-                    _runtimeToPlaceholders[evt.Value].ResetSelf();
+                    Placeholder removed = _runtimeToPlaceholders[evt.Value];
+                    removed.ResetSelf();
+                    _placeholders.Remove(removed);
+                    _runtimeToPlaceholders.Remove(evt.Value);
                 }),
 
                 dataSourceRC.ObserveReset().Subscribe(unit =>
@@ -171,10 +179,12 @@ namespace ZALDELIA
         }
 
         /// <summary>
-        /// Subscriptions are disposed by base.Reset; _oldShown is not cleared here.
+        /// Stops a population still running; subscriptions are disposed by base.Reset; _oldShown
+        /// is not cleared here.
         /// </summary>
         public override void Reset(bool hide = false)
         {
+            StopAllCoroutines();
             Populated = false;
 
             if (_placeholders != null)

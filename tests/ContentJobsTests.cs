@@ -195,10 +195,21 @@ public class ContentJobsTests
         Assert.Contains("sprite 512x717", CardImage(s));
         Assert.Equal(front, CardImage(Do(h, "swipe Card Examine View/Card face image left")));
 
+        Sprite shown = HostSession.Resolve("Card Examine View/Card face image", out _).GetComponent<Image>().sprite;
         s = Do(h, "tap Card Examine View/Back button");
         Assert.Equal("Generic Search View", TopView(s));
+        Assert.True(shown == null); // released with its texture
         s = Do(h, "tap " + Row(s, G, "Gifts") + "/Card Header(Clone)");
         s = Do(h, "tap " + Row(s, G, "Promise of Embers") + "/Card(Clone)"); // an override image: no back
+        Assert.Contains("sprite 512x717", CardImage(s));
+        Assert.DoesNotContain("Switch sides", s);
+        Assert.Contains("text: <color=#777777>x 0", s);
+
+        // a back image missing from the data folder: the front alone, with the amount
+        var steady = ContentManager.I.allCardsRC.Cast<CardBaseRuntimeModel>().First(c => c.CardData.displayName == "Steady Hands");
+        File.Delete(steady.BackImageFilePath);
+        s = Do(h, "tap Card Examine View/Back button");
+        s = Do(h, "tap " + Row(s, G, "Steady Hands") + "/Card(Clone)");
         Assert.Contains("sprite 512x717", CardImage(s));
         Assert.DoesNotContain("Switch sides", s);
         Assert.Contains("text: <color=#777777>x 0", s);

@@ -100,13 +100,17 @@ public class GroupJobsTests
     {
         var first = new Host();
         string key = SharedGroup(first);
+        string g = (string)Saved(first)["groups"][0]["guid"];
         first.Dispose();
+        // a mission this content lacks
+        FirebaseDatabase.DefaultInstance.RootReference.Child("groups/" + g).UpdateChildrenAsync(new Dictionary<string, object> {
+            ["currentChapterName"] = "The Ashen Vigil", ["currentMissionGuid"] = "999" }).Wait();
 
         using var second = GroupsScreen(new Host(first.Dir, "data2"), "bo@x.io");
         string s = JoinWith(second, key);
 
         Assert.DoesNotContain("== Join Group View ==", s);
-        Assert.Equal(new[] { "New Play Group | Sister Maren | No chapter : No mission" }, RowTexts(s, "All Groups View/"));
+        Assert.Equal(new[] { "New Play Group | Sister Maren | The Ashen Vigil : No mission" }, RowTexts(s, "All Groups View/"));
         Assert.Equal(new[] { "Sister Maren | 1 cards in deck" }, RowTexts(second.Do("tap " + Row(0)), "Group View/"));
         var saved = Saved(second, "data2");
         Assert.Equal(key, (string)saved["groups"][0]["shareKey"]);
@@ -204,6 +208,12 @@ public class GroupJobsTests
         Assert.Equal(new[] { sg }, saved["groups"][0]["playerSaintGuids"].Values<string>());
         Assert.Equal("002", Db("saints/" + sg + "/saintCardId").Value);
         Assert.True(Db("groups/" + g + "/playerSaintGuids/" + sg).Exists);
+
+        // back out of the picker while it still fills (one entry a frame): the chapter picker then shows chapters
+        GeneralPresenter.I.genericSearchListView.maxMillisecods = -1;
+        EngineHost.RunOnMain(() => Find<Button>("Group View/Add saint button").onClick.Invoke());
+        EngineHost.RunOnMain(() => Find<Button>("Generic Search View/Back button").onClick.Invoke());
+        Assert.Equal(new[] { "The Ashen Vigil", "The Drowned Choir" }, RowTexts(h.Do("tap " + Splash + "Select chapter button"), "Generic Search View/"));
     }
 
     [Fact]
@@ -241,8 +251,11 @@ public class GroupJobsTests
                 Find<Image>(info + "Stat " + p + " image/Die face image/Die image").sprite.name.Replace("Die ", "")));
         Assert.Equal("9E699FFF".HexToColor(), Find<Image>(info + "Stat upper image").color);
         Assert.Equal("412448FF".HexToColor(), Find<Image>(info + "Stat upper image/Die face image/Die image").color);
-        Assert.Equal(new Rect(0, 0, 512, 717), Find<Image>(info + "Saint image/Image").sprite.rect);
+        Sprite image = Find<Image>(info + "Saint image/Image").sprite;
+        Assert.Equal(new Rect(0, 0, 512, 717), image.rect);
         Assert.StartsWith("Steady Hands |", RowTexts(s, "Player Saint View/").Single());
+        first.Do("tap Player Saint View/Back button", "tap " + Saint(0));
+        Assert.True(image == null); // released with its texture
         first.Dispose();
 
         using var second = GroupsScreen(new Host(first.Dir, "data2"), "bo@x.io");

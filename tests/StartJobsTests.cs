@@ -24,6 +24,23 @@ public class StartJobsTests
         return HostSession.Resolve(path, out error).GetComponent<T>();
     }
 
+    /// <summary>Runs the commands with the sign-in service at a closed port (a refused connection); returns the screen.</summary>
+    static string Refused(Host h, params string[] commands)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        string url = FirebaseAuthenticationManager.I.authUrl;
+        FirebaseAuthenticationManager.I.authUrl = "http://127.0.0.1:" + port + "/";
+        string screen = h.Do(commands);
+        FirebaseAuthenticationManager.I.authUrl = url;
+        Assert.StartsWith("== Confirm View ==", screen);
+        Assert.Contains("unknown problem", screen);
+        Assert.DoesNotContain("Overlay View", screen);
+        return h.Do(Ok);
+    }
+
     /// <summary>Closes the two help frames that the first visit of a screen shows.</summary>
     static string[] SkipHelp(string help) => new[] { "tap " + help + "/Button click through", "tap " + help + "/Button click through" };
 
@@ -80,7 +97,10 @@ public class StartJobsTests
             h.Do(Ok);
         }
         h.Do("type " + Create + "Email inputField new@mail.io", "type " + Create + "Password inputField password1",
-            "type " + Create + "Password confirm inputField password1", "tap " + Create + "Row null/Ok button");
+            "type " + Create + "Password confirm inputField password1");
+        Assert.Contains("== Create Account View ==", Refused(h, "tap " + Create + "Row null/Ok button"));
+        h.Do("type " + Create + "Password inputField password1", "type " + Create + "Password confirm inputField password1",
+            "tap " + Create + "Row null/Ok button");
         Assert.Contains("== Main View ==", h.Do(SkipHelp("Main Help View")));
         Assert.Equal("new@mail.io", PlayerPrefs.GetString("APOC_validatedUserEmail"));
     }
@@ -108,7 +128,9 @@ public class StartJobsTests
             Assert.Contains(c.message, screen);
             h.Do(Ok);
         }
-        h.Do("type " + Login + "Email inputField user@mail.io", "type " + Login + "Password inputField password1", "tap " + Login + "Row null/Ok button");
+        h.Do("type " + Login + "Email inputField user@mail.io", "type " + Login + "Password inputField password1");
+        Assert.Contains("== Login View ==", Refused(h, "tap " + Login + "Row null/Ok button"));
+        h.Do("type " + Login + "Password inputField password1", "tap " + Login + "Row null/Ok button");
         Assert.StartsWith("== Main Help View ==", h.Do());
 
         using var again = h.Restart("other");
@@ -143,6 +165,9 @@ public class StartJobsTests
             if (c.sent) Assert.StartsWith("== Start View ==", h.Do());
             else h.Do("tap " + Forgot + "Row null/Cancel button");
         }
+        h.Do(open);
+        h.Do("type " + Forgot + "Email inputField known@mail.io");
+        Assert.StartsWith("== Start View ==", Refused(h, "tap " + Forgot + "Row null/Ok button"));
     }
 
     [Fact]
@@ -201,6 +226,9 @@ public class StartJobsTests
         h.Do("tap All Groups View/Add group button", "tap All Groups View/Groups null/Contents null/Placeholder(Clone)#0/Group(Clone)");
         h.Do(SkipHelp("Group Help View"));
         h.Do("tap Group View/Add saint button", "tap Generic Search View/Layout/ScrollRect null/Contents null/Placeholder(Clone)#1/Card(Clone)/Background image/Edit button");
+        // meanwhile a chapter this content lacks is chosen
+        Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("groups/" + ContentManager.I.playerDataModel.groups[0].guid)
+            .Child("currentChapterName").SetValueAsync("The Sunken Archive").Wait();
 
         using var again = h.Restart();
         string screen = again.Do();

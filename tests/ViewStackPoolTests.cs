@@ -177,4 +177,20 @@ public class PoolTests
         EngineHost.Frame();
         Assert.True(stray == null);
     }
+
+    [Fact]
+    public void Duplicate_PoolOrFrameRateManager_IsDestroyedAndLeavesTheFirst()
+    {
+        PoolManager pools = PoolManager.I;
+        FrameRateManager rates = null;
+        GameObject second = null;
+        Managers.Load(go => rates = go.AddComponent<FrameRateManager>());
+        Managers.Load(go => { second = go; go.AddComponent<PoolManager>(); go.AddComponent<FrameRateManager>(); });
+        EngineHost.Frame();
+        Assert.True(second == null);
+        Assert.Same(pools, PoolManager.I);
+        Assert.Same(Rows, pools.GetPooler("Row"));
+        Assert.Same(rates, FrameRateManager.I);
+        Assert.True(rates.gameObject.activeSelf);
+    }
 }

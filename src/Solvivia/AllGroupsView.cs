@@ -19,6 +19,7 @@ namespace ZALDELIA.Solvivia
 		public Button menuButton;
 
 		string _generatedShareKey;
+		bool _shareKeyFailed;
 		
 		public void Awake()
 		{
@@ -87,11 +88,21 @@ namespace ZALDELIA.Solvivia
 			AppManager.CurrentGroup = grm;
 
 			_generatedShareKey = null;
+			_shareKeyFailed = false;
 			// This repeats until the database confirms a key is unused. A failed or cancelled
-			// request also leaves the key null, so it retries without limit while offline.
-			while (_generatedShareKey == null)
+			// request ends it and takes the new group back out.
+			while (_generatedShareKey == null && !_shareKeyFailed)
 			{
 				yield return this.StartCoroutine(CRGenerateSharedKey());
+			}
+
+			if (_shareKeyFailed)
+			{
+				ContentManager.I.playerDataModel.groups.Remove(gjm);
+				ContentManager.I.groupsRC.Remove(grm);
+				GeneralPresenter.I.HideOverlay();
+				GeneralPresenter.I.PresentMessageOk("Create Play Group Error", "There was an error talking to the server. Please try again.");
+				yield break;
 			}
 
 			gjm.shareKey = _generatedShareKey;
@@ -121,6 +132,7 @@ namespace ZALDELIA.Solvivia
 				{
 					_generatedShareKey = shareKey;
 				}
+				_shareKeyFailed = task.IsFaulted || task.IsCanceled;
 				fbResponded = true;
 			});
 

@@ -92,10 +92,10 @@ namespace ZALDELIA.Solvivia
 					Debug.LogWarningFormat("Error creating sprite from file:  {0}   {1}", AppManager.CurrentCard.FrontImageFilePath, ex.Message);
 				}
 
-				// A back side is offered only when BackImageFilePath is not null. Without a back,
-				// the switch button is hidden and backSprite stays null, so swiping keeps the
+				// A back side is offered only when BackImageFilePath names an existing file. Without
+				// a back, the switch button is hidden and backSprite stays null, so swiping keeps the
 				// front.
-				if (AppManager.CurrentCard.BackImageFilePath != null)
+				if (!string.IsNullOrEmpty(AppManager.CurrentCard.BackImageFilePath) && File.Exists(AppManager.CurrentCard.BackImageFilePath))
 				{
 					this.switchSidesButton.gameObject.SetActive(true);
 					
@@ -161,6 +161,10 @@ namespace ZALDELIA.Solvivia
 
 		public override void Reset(bool hide = true)
 		{
+			// The sprites and textures made by Present are released, or each card shown would
+			// keep its images in memory.
+			if (this.frontSprite != null) { Destroy(this.frontSprite.texture); Destroy(this.frontSprite); }
+			if (this.backSprite != null) { Destroy(this.backSprite.texture); Destroy(this.backSprite); }
 			this.frontSprite = null;
 			this.backSprite = null;
 

@@ -69,6 +69,10 @@ namespace ZALDELIA.Solvivia
             {
                 dataSourceRC = (dataSource as List<BaseRuntimeModel>).ToReactiveCollection();
             }
+            else
+            {
+                dataSourceRC = null;
+            }
 
             // If dataSource passed, set it (it must be addecuately generated before presenting)
             if (dataSourceRC == null)
@@ -95,9 +99,11 @@ namespace ZALDELIA.Solvivia
             if (_placeholders == null)
                 _placeholders = new List<Placeholder>();
 
-            // Fresh maps on every populate so links from a previous list don't carry over.
+            // Fresh maps and chain start on every populate so links from a previous list don't
+            // carry over.
             _prevCBRMs = new Dictionary<CardBaseRuntimeModel, CardBaseRuntimeModel>();
             _nextCBRMs = new Dictionary<CardBaseRuntimeModel, CardBaseRuntimeModel>();
+            _currentCBRM = null;
 
             // The list stays invisible until every group is built, so partial groups never flash
             // on screen.

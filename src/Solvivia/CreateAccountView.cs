@@ -180,7 +180,7 @@ namespace ZALDELIA.Solvivia
                         GeneralPresenter.I.PresentMessageOk("Create Account Failed", string.Format("Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{0}</b>\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.", AppManager.SupportEmailAddress), null);
                     }
                 }
-                else if (authResponse.idToken != string.Empty)
+                else if (!string.IsNullOrEmpty(authResponse.idToken))
                 {
                     passwordInputField.text = string.Empty;
 
@@ -230,11 +230,17 @@ namespace ZALDELIA.Solvivia
 
             UnityAction<UnityWebRequest> failure = (www) =>
             {
-                // Only host-resolution failures show a message here.
+                // A host-resolution failure gets the connection message, any other failure the
+                // unknown-problem one.
                 if (www.error.Contains("Cannot resolve destination host"))
                 {
                     GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk("Create Account Failed", "Oops, we couldn't contact the server. Please check your internet connection.\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.", null);
+                }
+                else
+                {
+                    GeneralPresenter.I.HideOverlay();
+                    GeneralPresenter.I.PresentMessageOk("Create Account Failed", string.Format("Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{0}</b>\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.", AppManager.SupportEmailAddress), null);
                 }
             };
       

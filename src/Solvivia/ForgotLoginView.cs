@@ -114,13 +114,19 @@ namespace ZALDELIA.Solvivia
             };
 
             UnityAction<UnityWebRequest> onError = (www) => {
-                // Only an unresolved-host error hides the overlay and shows a message; other
-                // request errors leave the overlay up here.
+                // An unresolved-host error gets the connection message, other request errors the
+                // unknown-problem one.
                 if( www.error.Contains("Cannot resolve destination host") ) {
                     GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk(
                             "Forget Login Failed",
                             "Oops, we couldn't contact the server. Please check your internet connection."
+                        );
+                } else {
+                    GeneralPresenter.I.HideOverlay();
+                    GeneralPresenter.I.PresentMessageOk(
+                            "Forget Login Failed",
+                            string.Format("Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{0}</b>", AppManager.SupportEmailAddress)
                         );
                 }
             };

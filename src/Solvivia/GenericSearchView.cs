@@ -42,6 +42,7 @@ namespace ZALDELIA.Solvivia
             });
 
             searchInput.gameObject.SetActive(false);
+            searchInput.onValueChanged.AddListener(SearchFilter);
             collapseButton.onClick.SetListener(() => {
                 GeneralPresenter.I.genericSearchListView.CollapseHeaders();
             });

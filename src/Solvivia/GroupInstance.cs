@@ -154,10 +154,10 @@ namespace ZALDELIA.Solvivia {
             // ex: "Chapter Name : No mission"
             // ex: "No chapter : No mission"
             var missionInfo = string.Empty;
-            // Indexing these dictionaries with a key they don't have throws rather than returning
-            // null. A chapter name missing from the map therefore breaks the refresh instead of
-            // showing "No chapter".
+            // A chapter name or mission guid missing from its map shows "No chapter" or "No
+            // mission".
             if (!string.IsNullOrEmpty(groupRuntimeModel.GroupData.currentChapterName)
+                && ContentManager.I.chapterNameToPackageModels.ContainsKey(groupRuntimeModel.GroupData.currentChapterName)
                 && ContentManager.I.chapterNameToPackageModels[groupRuntimeModel.GroupData.currentChapterName] != null) {
 
                 var chosenPackageModel = ContentManager.I.chapterNameToPackageModels[groupRuntimeModel.GroupData.currentChapterName];
@@ -165,6 +165,7 @@ namespace ZALDELIA.Solvivia {
                 missionInfo = string.Format("{0} : ", chosenPackageModel.displayName);
 
                 if (!string.IsNullOrEmpty(groupRuntimeModel.GroupData.currentMissionGuid)
+                    && ContentManager.I.cardMissionIdToJsonModels.ContainsKey(groupRuntimeModel.GroupData.currentMissionGuid)
                     && ContentManager.I.cardMissionIdToJsonModels[groupRuntimeModel.GroupData.currentMissionGuid] != null) {
 
                     missionInfo += ContentManager.I.cardMissionIdToJsonModels[groupRuntimeModel.GroupData.currentMissionGuid].displayName;

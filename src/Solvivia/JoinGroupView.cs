@@ -2,6 +2,7 @@ namespace ZALDELIA.Solvivia
 {
     using System.Collections;
     using System.Linq;
+    using System.Threading.Tasks;
     using Firebase.Database;
     using TMPro;
     using UnityEngine;
@@ -81,7 +82,7 @@ namespace ZALDELIA.Solvivia
                         // rather than inside the task continuation.
                         StartCoroutine(CRProcessJoinGroup( task.Result ));
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private IEnumerator CRProcessJoinGroup(DataSnapshot ds)

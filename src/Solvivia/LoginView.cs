@@ -161,7 +161,7 @@ namespace ZALDELIA.Solvivia
                             GeneralPresenter.I.PresentMessageOk("Login Failed", $"Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{AppManager.SupportEmailAddress}</b>\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.");
                         }
                     }
-                    else if (fbAuthResponse != null && fbAuthResponse.idToken != string.Empty)
+                    else if (fbAuthResponse != null && !string.IsNullOrEmpty(fbAuthResponse.idToken))
                     {
                         // Clearing the password here means it is never left in the field after a
                         // successful sign-in; Present also clears it each time the view is shown.
@@ -211,13 +211,18 @@ namespace ZALDELIA.Solvivia
 
             UnityAction<UnityWebRequest> failCallback = (www) =>
             {
-                // Only an unresolved host hides the overlay and shows a message; any other failure
-                // leaves the "Logging In" overlay up with no message.
+                // An unresolved host gets the connection message, any other failure the
+                // unknown-problem one.
                 if (www.error.Contains("Cannot resolve destination host"))
                 {
                     // no connection
                     GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk("Login Failed", "Oops, we couldn't contact the server. Please check your internet connection.\r\n\r\nIf this is your first time opening the app you'll need to connect and login at least once. After that the app will work offline as needed.");
+                }
+                else
+                {
+                    GeneralPresenter.I.HideOverlay();
+                    GeneralPresenter.I.PresentMessageOk("Login Failed", $"Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{AppManager.SupportEmailAddress}</b>\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.");
                 }
             };
 

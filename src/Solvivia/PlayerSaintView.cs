@@ -28,6 +28,7 @@ namespace ZALDELIA.Solvivia
         public Button editCardsButton;
 
         public Image saintImage;
+        private Sprite _saintSprite;
 
         // Top stat
         public Image statUImage;
@@ -164,12 +165,13 @@ namespace ZALDELIA.Solvivia
                     return false;
                 });
 
-                // Set background image
+                // Set background image; the one made on the last Present is released first.
+                if (_saintSprite != null) { Destroy(_saintSprite.texture); Destroy(_saintSprite); }
                 Texture2D tex = new Texture2D(512, 717);
                 // LoadImage resizes the texture to the file's real size; the sprite rect below
                 // still assumes 512x717, so other sizes crop or fail.
                 tex.LoadImage(File.ReadAllBytes(csrm.BackImageFilePath));
-                saintImage.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, 512f, 717f), new Vector2(0.5f, 1));
+                saintImage.sprite = _saintSprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, 512f, 717f), new Vector2(0.5f, 1));
 
                 // Reassigned on every Present so the tap opens the saint currently shown, not one
                 // captured earlier.

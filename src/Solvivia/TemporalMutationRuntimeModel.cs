@@ -25,7 +25,7 @@ namespace ZALDELIA.Solvivia
 		/// </summary>
 		public bool IsValid {
 			get {
-				string d = System.DateTime.Now.ToString("yyyy-MM-dd");
+				string d = System.DateTime.Now.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 				return TemporalMutationData.date == d;
 			}
 		}

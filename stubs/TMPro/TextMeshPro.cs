@@ -1,6 +1,6 @@
 // Stand-in for TextMeshPro (TMPro): TMP_Text/TextMeshProUGUI (text and the width metric the app scales by),
-// TMP_InputField (text, focus) and TMP_FontAsset. No glyphs are rendered; a glyph is taken as half the font size wide,
-// an inline <sprite> as the full font size, other rich-text tags as nothing.
+// TMP_InputField (text with its value-changed event, focus) and TMP_FontAsset. No glyphs are rendered; a glyph is
+// taken as half the font size wide, an inline <sprite> as the full font size, other rich-text tags as nothing.
 // src/TMPro/*.cs (enums and structs of the real package) are compiled into the app and stay there.
 using System;
 using System.Linq;
@@ -63,7 +63,21 @@ namespace TMPro
         // The one field that has the keyboard focus (Unity keeps one selected object).
         private static TMP_InputField _focused;
 
-        public string text { get; set; } = string.Empty;
+        private string _text = string.Empty;
+
+        /// <summary>Setting a different text invokes onValueChanged, as typing does.</summary>
+        public string text
+        {
+            get { return _text; }
+            set
+            {
+                string old = _text;
+                _text = value ?? string.Empty;
+                if (_text != old) onValueChanged.Invoke(_text);
+            }
+        }
+
+        public UnityEngine.Events.UnityEvent<string> onValueChanged = new UnityEngine.Events.UnityEvent<string>();
 
         public bool isFocused
         {

@@ -42,4 +42,17 @@ namespace UnityEngine.Events
             foreach (Delegate d in m_Listeners.ToArray()) ((UnityAction)d)();
         }
     }
+
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call)
+        {
+            m_Listeners.Add(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate d in m_Listeners.ToArray()) ((UnityAction<T0>)d)(arg0);
+        }
+    }
 }

@@ -108,6 +108,11 @@ namespace UnityEngine
         {
             Engine.StopCoroutines(this, methodName);
         }
+
+        public void StopAllCoroutines()
+        {
+            Engine.StopCoroutines(this, null);
+        }
     }
 
     public class YieldInstruction
