@@ -291,6 +291,15 @@ public class GroupJobsTests
         Assert.Equal(new[] { copies[1], copies[3] }, cards.Properties().Select(p => p.Name));
         var db = Db("saints/" + Saved(h)["playerSaints"][0]["guid"] + "/cards");
         Assert.Equal(new[] { copies[1], copies[3] }.OrderBy(k => k), db.Children.Select(c => c.Key).OrderBy(k => k));
+
+        // back out of this deck while it still fills (one card a frame): the next saint shows its own, empty deck
+        h.Do("tap Player Saint View/Back button");
+        AddSaint(h, 1);
+        PlayPresenter.I.playerSaintCardsListView.maxMillisecods = -1;
+        EngineHost.RunOnMain(() => Find<Button>(Saint(0)).onClick.Invoke());
+        EngineHost.RunOnMain(() => Find<Button>("Player Saint View/Back button").onClick.Invoke());
+        Assert.Contains("text: Brother Tavish", h.Do("wait 1", "tap " + Saint(1)));
+        Assert.Equal(0, PlayPresenter.I.playerSaintView.cardsContentNull.childCount);
     }
 
     [Fact]
