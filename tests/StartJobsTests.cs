@@ -24,15 +24,21 @@ public class StartJobsTests
         return HostSession.Resolve(path, out error).GetComponent<T>();
     }
 
-    /// <summary>Runs the commands with the sign-in service at a closed port (a refused connection); returns the screen.</summary>
-    static string Refused(Host h, params string[] commands)
+    /// <summary>A loopback URL whose port nothing listens on: a connection to it is refused.</summary>
+    static string ClosedPortUrl()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         int port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
+        return "http://127.0.0.1:" + port + "/";
+    }
+
+    /// <summary>Runs the commands with the sign-in service at a closed port (a refused connection); returns the screen.</summary>
+    static string Refused(Host h, params string[] commands)
+    {
         string url = FirebaseAuthenticationManager.I.authUrl;
-        FirebaseAuthenticationManager.I.authUrl = "http://127.0.0.1:" + port + "/";
+        FirebaseAuthenticationManager.I.authUrl = ClosedPortUrl();
         string screen = h.Do(commands);
         FirebaseAuthenticationManager.I.authUrl = url;
         Assert.StartsWith("== Confirm View ==", screen);
@@ -260,11 +266,7 @@ public class StartJobsTests
         Assert.True(ok.isHttpError);
         Assert.Contains("INVALID_PASSWORD", ok.downloadHandler.text);
 
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        auth.authUrl = "http://127.0.0.1:" + port + "/";
+        auth.authUrl = ClosedPortUrl();
         SignIn("password1");
         Assert.Null(ok);
         Assert.Equal("Cannot connect to destination host", failed.error);
