@@ -36,7 +36,7 @@ namespace ZALDELIA
 
         public virtual void Refresh()
         {
-            Debug.LogWarning(string.Format("_InstanceBase.Refresh not yet implemented for {0}", GetType()));
+            Debug.LogWarning(string.Format("BaseInstance.Refresh not yet implemented for {0}", GetType()));
         }
 
         /// <summary>
@@ -52,10 +52,10 @@ namespace ZALDELIA
 
         public static BaseInstance GetInstance(string poolerKey )
         {
-            Pooler phPooler = PoolManager.I.GetPooler(poolerKey);
-            var lgi = phPooler.Pop<BaseInstance>();
-            lgi.pooler = phPooler;
-            return lgi;
+            Pooler pooler = PoolManager.I.GetPooler(poolerKey);
+            var instance = pooler.Pop<BaseInstance>();
+            instance.pooler = pooler;
+            return instance;
         }
 
 
@@ -68,7 +68,7 @@ namespace ZALDELIA
         {
             if (pooler == null)
             {
-                Debug.LogWarning(string.Format("_InstanceBase.pooler is null for {0}. Maybe you spawned this instance using Pooler.Pop<>() instead of _InstanceBase.GetInstance()", name));
+                Debug.LogWarning(string.Format("BaseInstance.pooler is null for {0}. Maybe you spawned this instance using Pooler.Pop<>() instead of BaseInstance.GetInstance()", name));
             }
             else
             {

@@ -70,11 +70,11 @@ namespace ZALDELIA
         {
             Vector2 vec = new Vector2(Screen.width, Screen.height);
 
-            float pixelsPerInch = vec.magnitude / Screen.dpi;
+            float screenDiagonal = vec.magnitude / Screen.dpi;
 
             // Desktop players always get the large portrait layout when available; on devices the
             // same diagonal over 6.0 inches decides it.
-            if(hasLargePortrait && (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsPlayer || pixelsPerInch > 6.0f))
+            if(hasLargePortrait && (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsPlayer || screenDiagonal > 6.0f))
             {
                 StartCoroutine(CRLoadScene("main_portrait_large"));
             }

@@ -15,7 +15,7 @@ namespace ZALDELIA
         /// </summary>
         public class ChapterInstance : BaseInstance
         {
-            public ChapterRuntimeModel chapterPackageModel;
+            public ChapterRuntimeModel chapterRuntimeModel;
 
             public UnityEngine.UI.Button button;
             public TMPro.TextMeshProUGUI chapterNameText;
@@ -33,15 +33,15 @@ namespace ZALDELIA
                 base.Initialize(parentView, runtime, arg, action);
 
                 // runtime must be a ChapterRuntimeModel, or the next line throws.
-                chapterPackageModel = this.runtime as ChapterRuntimeModel;
+                chapterRuntimeModel = this.runtime as ChapterRuntimeModel;
 
-                chapterNameText.text = chapterPackageModel.DisplayName;
-                button.image.sprite = chapterPackageModel.GetImageSprite();
+                chapterNameText.text = chapterRuntimeModel.DisplayName;
+                button.image.sprite = chapterRuntimeModel.GetImageSprite();
 
                 button.onClick.SetListener(() =>
                 {
                     // The chapter is set before the action runs, so the action sees the selection.
-                    AppManager.CurrentChapter = this.chapterPackageModel;
+                    AppManager.CurrentChapter = this.chapterRuntimeModel;
 
                     if (this.action != null)
                         this.action();

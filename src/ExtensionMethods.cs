@@ -70,7 +70,7 @@ namespace ZALDELIA
 			/// Finds the package for a chapter by its DisplayName. Returns null for a null chapter
 			/// or a name with no entry, so callers must handle null.
 			/// </summary>
-			public static PackageModel Pacakge(this ChapterRuntimeModel value)
+			public static PackageModel Package(this ChapterRuntimeModel value)
 			{
 				if (value == null) return null;
 				return ContentManager.I.chapterNameToPackageModels.ContainsKey(value.DisplayName) ? ContentManager.I.chapterNameToPackageModels[value.DisplayName] : null;

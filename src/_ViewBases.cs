@@ -32,7 +32,7 @@ namespace ZALDELIA
         /// Time budget per frame for AsyncPopulate, in milliseconds; 16.6 is roughly one frame at
         /// 60 fps.
         /// </summary>
-        public float maxMillisecods = 16.6f;
+        public float maxMilliseconds = 16.6f;
 
         public ReactiveCollection<BaseRuntimeModel> dataSourceRC;
 
@@ -164,7 +164,7 @@ namespace ZALDELIA
                 CreateEntryPlaceholder(br, _entryKey);
 
                 // Check if we've exceeded our max time
-                if ((System.DateTime.Now - startPopulate).TotalMilliseconds > maxMillisecods)
+                if ((System.DateTime.Now - startPopulate).TotalMilliseconds > maxMilliseconds)
                 {
                     // Yield, and Reset our clock
                     yield return null;
@@ -321,7 +321,7 @@ namespace ZALDELIA
             else DidShowHelpOnPresent = false;
         }
 
-        public virtual void Refresh() { Debug.LogWarning(string.Format("_ViewBase.Refresh not yet implemented for {0}", GetType())); }
+        public virtual void Refresh() { Debug.LogWarning(string.Format("BaseView.Refresh not yet implemented for {0}", GetType())); }
 
         public virtual void Reset(bool hide = true)
         {

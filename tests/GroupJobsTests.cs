@@ -210,7 +210,7 @@ public class GroupJobsTests
         Assert.True(Db("groups/" + g + "/playerSaintGuids/" + sg).Exists);
 
         // back out of the picker while it still fills (one entry a frame): the chapter picker then shows chapters
-        GeneralPresenter.I.genericSearchListView.maxMillisecods = -1;
+        GeneralPresenter.I.genericSearchListView.maxMilliseconds = -1;
         EngineHost.RunOnMain(() => Find<Button>("Group View/Add saint button").onClick.Invoke());
         EngineHost.RunOnMain(() => Find<Button>("Generic Search View/Back button").onClick.Invoke());
         Assert.Equal(new[] { "The Ashen Vigil", "The Drowned Choir" }, RowTexts(h.Do("tap " + Splash + "Select chapter button"), "Generic Search View/"));
@@ -295,7 +295,7 @@ public class GroupJobsTests
         // back out of this deck while it still fills (one card a frame): the next saint shows its own, empty deck
         h.Do("tap Player Saint View/Back button");
         AddSaint(h, 1);
-        PlayPresenter.I.playerSaintCardsListView.maxMillisecods = -1;
+        PlayPresenter.I.playerSaintCardsListView.maxMilliseconds = -1;
         EngineHost.RunOnMain(() => Find<Button>(Saint(0)).onClick.Invoke());
         EngineHost.RunOnMain(() => Find<Button>("Player Saint View/Back button").onClick.Invoke());
         Assert.Contains("text: Brother Tavish", h.Do("wait 1", "tap " + Saint(1)));

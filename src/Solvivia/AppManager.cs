@@ -117,15 +117,15 @@ namespace ZALDELIA.Solvivia
             }
             else
             {
-                var muid = I.GetFirbaseUid(validatedUserEmail);
-                var user = new UserModel(muid, validatedUserEmail, null);
+                var uid = I.GetFirebaseUid(validatedUserEmail);
+                var user = new UserModel(uid, validatedUserEmail, null);
 
                 I.SetCurrentUser(user);
-                FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(muid).Child("email").SetValueAsync(validatedUserEmail);
-                FirebaseDatabase.DefaultInstance.GetReference("users").Child(muid).Child("groupIds").ChildAdded += ContentManager.I.User_GroupIDs_ChildAdded;
-                FirebaseDatabase.DefaultInstance.GetReference("users").Child(muid).Child("groupIds").ChildRemoved += ContentManager.I.User_GroupIDs_ChildRemoved;
+                FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(uid).Child("email").SetValueAsync(validatedUserEmail);
+                FirebaseDatabase.DefaultInstance.GetReference("users").Child(uid).Child("groupIds").ChildAdded += ContentManager.I.User_GroupIDs_ChildAdded;
+                FirebaseDatabase.DefaultInstance.GetReference("users").Child(uid).Child("groupIds").ChildRemoved += ContentManager.I.User_GroupIDs_ChildRemoved;
 
-                PlayerPrefs.SetString("APOC_userId", muid);
+                PlayerPrefs.SetString("APOC_userId", uid);
                 PlayerPrefs.Save();
                 ViewStackManager.I.ViewStack.Clear();
 
@@ -145,9 +145,9 @@ namespace ZALDELIA.Solvivia
             Firebase.FirebaseApp.LogLevel = Firebase.LogLevel.Assert;
         }
 
-        public string GetFirbaseUid(string uid)
+        public string GetFirebaseUid(string email)
         {
-            return uid.Replace("@", "-").Replace(".", "-");
+            return email.Replace("@", "-").Replace(".", "-");
         }
 
         public void SetCurrentUser(UserModel um)

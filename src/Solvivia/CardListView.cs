@@ -176,7 +176,7 @@ namespace ZALDELIA.Solvivia
 
         /// <summary>
         /// An empty group yields nothing, not even a header. Work is split across frames whenever
-        /// more than maxMillisecods passes since the last yield, so long lists don't stall a frame.
+        /// more than maxMilliseconds passes since the last yield, so long lists don't stall a frame.
         /// </summary>
         IEnumerator PopulateEntries(string name, List<BaseRuntimeModel> cardRuntimes)
         {
@@ -195,7 +195,7 @@ namespace ZALDELIA.Solvivia
                 CreateCardListHeaderPlaceholder(name, cardPlaceholders, cardRuntimes);
             }
 
-            if ((DateTime.Now - startPopulate).TotalMilliseconds > maxMillisecods)
+            if ((DateTime.Now - startPopulate).TotalMilliseconds > maxMilliseconds)
             {
                 yield return null;
                 startPopulate = DateTime.Now;
@@ -205,7 +205,7 @@ namespace ZALDELIA.Solvivia
             {
                 CreateCardListEntryPlaceholder(cardPlaceholders, br, _entryKey);
 
-                if ((DateTime.Now - startPopulate).TotalMilliseconds > maxMillisecods)
+                if ((DateTime.Now - startPopulate).TotalMilliseconds > maxMilliseconds)
                 {
                     yield return null;
                     startPopulate = DateTime.Now;

@@ -124,9 +124,9 @@ namespace ZALDELIA.Solvivia
             }
 
             // True when the two entries are equal. Only then does validation continue.
-            bool passwordsDontMatch = passwordInputField.text == passwordConfirmInputField.text;
+            bool passwordsMatch = passwordInputField.text == passwordConfirmInputField.text;
 
-            if (!passwordsDontMatch)
+            if (!passwordsMatch)
             {
                 GeneralPresenter.I.PresentMessageOk("Create Account Error", "Passwords don't match.", null);
                 return;
@@ -186,7 +186,7 @@ namespace ZALDELIA.Solvivia
 
                     // The user id is derived from the email, so the same email always maps to the
                     // same database node.
-                    string firebaseUID = AppManager.I.GetFirbaseUid(emailInputField.text);
+                    string firebaseUID = AppManager.I.GetFirebaseUid(emailInputField.text);
                     UserModel mUser = new UserModel(firebaseUID, emailInputField.text, null);
                     AppManager.I.SetCurrentUser(mUser);
                     // Not awaited. The main screen opens without waiting for this write.

@@ -78,8 +78,8 @@ namespace ZALDELIA.Solvivia
 			foreach(string userId in userIds) {
 				valuesDictionary[string.Format("{0}/userIds/{1}", guid, userId)] = 0;
 			}
-			foreach(string prid in playerSaintGuids) {
-				valuesDictionary[string.Format("{0}/playerSaintGuids/{1}", guid, prid)] = 0;
+			foreach(string playerSaintGuid in playerSaintGuids) {
+				valuesDictionary[string.Format("{0}/playerSaintGuids/{1}", guid, playerSaintGuid)] = 0;
 			}
 			foreach(string missionStartedGuid in missionStartedGuids) {
 				valuesDictionary[string.Format("{0}/missionStartedGuids/{1}", guid, missionStartedGuid)] = 0;

@@ -62,11 +62,11 @@ namespace ZALDELIA.Solvivia
 
 			// Iterates a copy because characters are removed from the collection inside the loop;
 			// entries that are not player characters throw and are skipped by the empty catch.
-			foreach(BaseRuntimeModel prrm in PlayerSaintsRC.ToArray()) {
+			foreach(BaseRuntimeModel brm in PlayerSaintsRC.ToArray()) {
 				try {
-					PlayerSaintRuntimeModel psrm = prrm as PlayerSaintRuntimeModel;
+					PlayerSaintRuntimeModel psrm = brm as PlayerSaintRuntimeModel;
 					if(!gfm.playerSaintGuids.Contains(psrm.PlayerSaintData.guid)) {
-						PlayerSaintsRC.Remove(prrm);
+						PlayerSaintsRC.Remove(brm);
 					}
 				} catch {
 				}

@@ -244,7 +244,7 @@ namespace ZALDELIA.Solvivia
                 if(!string.IsNullOrEmpty(AppManager.CurrentGroup.GroupData.currentMissionGuid) && ContentManager.I.cardMissionIdToJsonModels.ContainsKey(AppManager.CurrentGroup.GroupData.currentMissionGuid) )
                 {
                     var cjm = ContentManager.I.cardMissionIdToJsonModels[AppManager.CurrentGroup.GroupData.currentMissionGuid];
-                    if( AppManager.CurrentChapter.Pacakge().cardMissionJsonModels.Contains( cjm ) == false )
+                    if( AppManager.CurrentChapter.Package().cardMissionJsonModels.Contains( cjm ) == false )
                     {   // the current selected mission is no longer part of the selected chapter, so reset the mission.
                         AppManager.CurrentGroup.GroupData.currentMissionGuid = null;
                         AppManager.CurrentMission = null;

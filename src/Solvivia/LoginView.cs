@@ -167,7 +167,7 @@ namespace ZALDELIA.Solvivia
                         // successful sign-in; Present also clears it each time the view is shown.
                         passwordInputField.text = string.Empty;
 
-                        string uid = AppManager.I.GetFirbaseUid(emailInputField.text);
+                        string uid = AppManager.I.GetFirebaseUid(emailInputField.text);
                         UserModel userModel = new UserModel(uid, emailInputField.text, null);
                         AppManager.I.SetCurrentUser(userModel);
 

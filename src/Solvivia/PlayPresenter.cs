@@ -371,7 +371,7 @@ namespace ZALDELIA.Solvivia
 				GeneralPresenter.I.genericSearchListView.InitializeListView(
 					presenter:this,
 					rc:ContentManager.I.cardMissions
-						.Where(brm => AppManager.CurrentChapter.Pacakge().cardMissionJsonModels.Contains(brm.Data as CardJsonModel))
+						.Where(brm => AppManager.CurrentChapter.Package().cardMissionJsonModels.Contains(brm.Data as CardJsonModel))
 						.Where(brm => 
 						{
 							// An id containing an underscore is kept only when it contains
