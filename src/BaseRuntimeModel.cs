@@ -136,7 +136,6 @@ namespace ZALDELIA
 
         public BaseRuntimeModel()
         {
-            noInstNameInDataHier = noInstNameInDataHier;
         }
 
         /// <summary>

@@ -143,7 +143,7 @@ namespace ZALDELIA {
             //create a new gameobject in the scene for the fpsmanager
             if (!instObj && !quit) {
                 instObj = new GameObject("Frame Rate Manager");
-                instObj.transform.parent = GameObject.Find("/" + "Managers").transform;
+                instObj.transform.parent = GameObject.Find("/Managers").transform;
                 instObj.AddComponent<FrameRateManager>();
             }
 

@@ -129,7 +129,7 @@ namespace ZALDELIA
                 // The pool grows by one on demand, so IsFull later counts this object as part of
                 // the pool.
                 poolSize++;
-                popItem = (GameObject)Instantiate(prefab);
+                popItem = Instantiate(prefab);
             }
             else
             {

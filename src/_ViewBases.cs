@@ -273,8 +273,7 @@ namespace ZALDELIA
         {
             // Null camera gives screen coordinates for a Screen Space Overlay canvas.
             float y = RectTransformUtility.WorldToScreenPoint(null, child.transform.position).y;
-            var result = y > minViewY && y < Screen.height + maxViewY;
-            return result;
+            return y > minViewY && y < Screen.height + maxViewY;
         }
     }
 

@@ -9,7 +9,7 @@ namespace SimpleSpritePacker {
 	public enum SPActionType
 	{
 		/// <summary>
-		/// Sprite_Add is 0 and Sprite_Remove is 1; the trailing comma is legal.
+		/// Sprite_Add is 0 and Sprite_Remove is 1.
 		/// </summary>
 		Sprite_Add, Sprite_Remove,
 	}

@@ -73,7 +73,7 @@ namespace ZALDELIA.Solvivia
             }
 
 
-            Application.targetFrameRate = 60;
+            Application.targetFrameRate = FrameRateManager.fpsHigh;
         }
 
         public override IEnumerator Start()
@@ -209,19 +209,16 @@ namespace ZALDELIA.Solvivia
                 PlayerPrefs.Save();
             }
 
-            float hth = PlayerPrefs.GetInt("TEMPRESHEIGHT", 660);
-            float twf = hth * 0.75f;
-
-            int intw = (int)twf;
-            int inth = (int)hth;
+            int height = PlayerPrefs.GetInt("TEMPRESHEIGHT", 660);
+            int width = (int)(height * 0.75f);
         #if !UNITY_EDITOR
             if (!Application.isEditor)
             {
                 if (Application.platform == RuntimePlatform.OSXPlayer || Application.platform == RuntimePlatform.WindowsPlayer)
                 {
-                    if (Screen.height != inth)
+                    if (Screen.height != height)
                     {
-                        Screen.SetResolution(intw, inth, false);
+                        Screen.SetResolution(width, height, false);
                     }
                 }
                 

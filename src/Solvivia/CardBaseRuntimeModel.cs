@@ -30,7 +30,7 @@ namespace ZALDELIA.Solvivia
 			get {
 				if(_cardIDStr == null) {
 					if(BaseID.Length >= 5 && BaseID[4] == '_') { // must be a fragment card
-						_cardIDStr = BaseID.ToString();
+						_cardIDStr = BaseID;
 					} else {
 						string end = string.Empty;
 						if(char.IsLetter(BaseID[BaseID.Length - 1])) {
@@ -90,14 +90,11 @@ namespace ZALDELIA.Solvivia
 				// Replace acts on every match in the path, not only the prefix, so a folder name
 				// holding the same word would also change.
 				if(FrontImageFilePath.Contains("Front_")) { // Non-oblivion cards like doom/hope and threats
-					string newPath = FrontImageFilePath.Replace("Front", "Back");
-					return newPath;
+					return FrontImageFilePath.Replace("Front", "Back");
 				} else if(FrontImageFilePath.Contains("Doom_")) {
-					string newPath = FrontImageFilePath.Replace("Doom", "Hope");
-					return newPath;
+					return FrontImageFilePath.Replace("Doom", "Hope");
 				} else if(FrontImageFilePath.Contains("Hope_")) {
-					string newPath = FrontImageFilePath.Replace("Hope", "Doom");
-					return newPath;
+					return FrontImageFilePath.Replace("Hope", "Doom");
 				}
 				return null;
 			}

@@ -134,7 +134,7 @@ namespace ZALDELIA.Solvivia
 
 			// Wide portrait screens, with width/height of 0.66 or more (for example 1080x1620),
 			// shrink the card to 85% so it fits.
-			if (AppManager.I.displayType == DisplayType.Portrait && (float)Screen.width / (float)Screen.height >= 0.66f)
+			if (AppManager.I.displayType == DisplayType.Portrait && (float)Screen.width / Screen.height >= 0.66f)
 			{
 				this.cardFaceImage.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
 			}

@@ -38,9 +38,7 @@ namespace ZALDELIA.Solvivia
 
         private void ProcessForgotLogin()
         {
-            bool passes;
-
-            passes = !string.IsNullOrEmpty(emailInputField.text);
+            bool passes = !string.IsNullOrEmpty(emailInputField.text);
             if( passes == false )
             {
                 GeneralPresenter.I.PresentMessageOk(
@@ -67,11 +65,9 @@ namespace ZALDELIA.Solvivia
             GeneralPresenter.I.PresentOverlay("Requesting Password\r\nReset Email");
 
             UnityAction<UnityWebRequest> onSuccess = (www) => {
-                string wwwResponse;
-                FBAuthResponse response;
-                wwwResponse = www.downloadHandler.text;
+                string wwwResponse = www.downloadHandler.text;
                 GeneralPresenter.I.HideOverlay();
-                response = null;
+                FBAuthResponse response = null;
                 // A body that is not valid JSON leaves response null and falls into the
                 // unknown-error message below.
                 try {

@@ -54,9 +54,7 @@ namespace ZALDELIA.Solvivia
         /// </summary>
         private void SearchFilter(string value)
         {
-            string lowerValue;
-
-            lowerValue = value.ToLower();
+            string lowerValue = value.ToLower();
 
             // Jumps back to the top and stops scrolling so the filtered results start in view.
             scrollRect.normalizedPosition = new Vector2(0f, 1f);

@@ -50,8 +50,7 @@ namespace ZALDELIA.Solvivia {
             // so the group screen opens on them.
             button.onClick.SetListener(() => {
                 if (!_animating) {
-                    var groupRuntimeModel = runtime as GroupRuntimeModel;
-                    AppManager.CurrentGroup = groupRuntimeModel;
+                    AppManager.CurrentGroup = runtime as GroupRuntimeModel;
 
                     if (!string.IsNullOrEmpty(AppManager.CurrentGroup.GroupData.currentChapterName)) {
                         try {

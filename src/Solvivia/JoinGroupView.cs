@@ -73,7 +73,7 @@ namespace ZALDELIA.Solvivia
                         GeneralPresenter.I.HideOverlay();
                         GeneralPresenter.I.PresentMessageOk(
                                 "Join Play Group Error",
-                                string.Format("There was an error talking to the server. Please try again.")
+                                "There was an error talking to the server. Please try again."
                             );
                     }
                     else
@@ -102,7 +102,7 @@ namespace ZALDELIA.Solvivia
                 }
 
                 GeneralPresenter.I.HideOverlay();
-                var groupId = (string)(object)ds.Value; 
+                var groupId = (string)ds.Value; 
                 Debug.LogFormat("FOUND GROUP ID: {0}", groupId);
 
                 // A group the player already belongs to is rejected before anything is written.

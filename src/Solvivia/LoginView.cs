@@ -30,7 +30,7 @@ namespace ZALDELIA.Solvivia
 
             // Pre-fills the last email that signed in successfully; this key is written only after
             // a successful sign-in.
-            emailInputField.text = PlayerPrefs.GetString($"APOC_validatedUserEmail", string.Empty);
+            emailInputField.text = PlayerPrefs.GetString("APOC_validatedUserEmail", string.Empty);
 
             cancelButton.onClick.SetListener(() =>
             {
@@ -147,12 +147,12 @@ namespace ZALDELIA.Solvivia
                         if (fbAuthResponse.error.message.Contains("EMAIL_NOT_FOUND"))
                         {
                             GeneralPresenter.I.HideOverlay();
-                            GeneralPresenter.I.PresentMessageOk("Login Failed", $"Oops, that attempt failed. You can use the <b>FORGOT PASSWORD</b> button if you've forgotten your credentials.\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.");
+                            GeneralPresenter.I.PresentMessageOk("Login Failed", "Oops, that attempt failed. You can use the <b>FORGOT PASSWORD</b> button if you've forgotten your credentials.\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.");
                         }
                         else if (fbAuthResponse.error.message.Contains("INVALID_PASSWORD"))
                         {
                             GeneralPresenter.I.HideOverlay();
-                            GeneralPresenter.I.PresentMessageOk("Login Failed", $"Oops, that attempt failed. You can use the <b>FORGOT PASSWORD</b> button if you've forgotten your credentials.\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.");
+                            GeneralPresenter.I.PresentMessageOk("Login Failed", "Oops, that attempt failed. You can use the <b>FORGOT PASSWORD</b> button if you've forgotten your credentials.\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.");
                         }
                         else
                         {
@@ -175,8 +175,8 @@ namespace ZALDELIA.Solvivia
                         // navigation below goes ahead even if this write fails.
                         FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(uid).Child("email").SetValueAsync(emailInputField.text);
 
-                        PlayerPrefs.SetString($"APOC_userId", uid);
-                        PlayerPrefs.SetString($"APOC_validatedUserEmail", emailInputField.text);
+                        PlayerPrefs.SetString("APOC_userId", uid);
+                        PlayerPrefs.SetString("APOC_validatedUserEmail", emailInputField.text);
                         PlayerPrefs.Save();
 
                         FirebaseDatabase.DefaultInstance.GetReference("users").Child(AppManager.CurrentUser.uid).GetValueAsync().ContinueWith((Task<DataSnapshot> task) =>

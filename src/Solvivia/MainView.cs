@@ -115,7 +115,7 @@ namespace ZALDELIA.Solvivia
         {
             try
             {
-                string filePath = Path.Combine(Application.persistentDataPath, $"sm");
+                string filePath = Path.Combine(Application.persistentDataPath, "sm");
                 if (File.Exists(filePath))
                 {
                     // The file is expected to hold "version|title|message"; fewer than three parts

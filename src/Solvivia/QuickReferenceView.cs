@@ -50,8 +50,7 @@ namespace ZALDELIA.Solvivia
             // shown instead.
             if(File.Exists(path))
             {
-                string qrt = File.ReadAllText(path);
-                quickReferenceText.text = qrt.ProcessInlineIcons();
+                quickReferenceText.text = File.ReadAllText(path).ProcessInlineIcons();
             }
             else
             {
