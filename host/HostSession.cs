@@ -197,8 +197,7 @@ namespace SolviviaHost
                 for (int i = words.Length; i >= 1 && go == null; i--)
                 {
                     string candidate = string.Join(" ", words.Take(i));
-                    string ignored;
-                    GameObject found = Resolve(candidate, out ignored);
+                    GameObject found = Resolve(candidate, out _);
                     if (found != null && found.GetComponent<TMP_InputField>() != null)
                     {
                         go = found;

@@ -71,7 +71,7 @@ namespace SolviviaHost
             Go(managers, "Main Presenter").AddComponent<MainPresenter>();
             Go(managers, "Play Presenter").AddComponent<PlayPresenter>();
 
-            var canvas = new GameObject("Main Canvas").transform;
+            var canvas = new GameObject(HostSession.CanvasName).transform;
             BuildGeneralViews(canvas);
             BuildMainView(canvas);
             BuildPlayViews(canvas);

@@ -11,11 +11,11 @@ using ZALDELIA.Solvivia;
 
 namespace Solvivia.Tests;
 
-/// <summary>Jobs J6–J12, J23 and the content, card list and help rules they rest on.</summary>
+/// <summary>Main screen, help, gallery, card examine, quick reference, menus, re-download and frame rate, and the content, card list and help rules they rest on.</summary>
 public class ContentJobsTests
 {
-    const string G = "Generic Search View/Layout/ScrollRect null/Contents null";
-    const string M = "Menu View/Shift null/Menu options null";
+    const string SearchList = "Generic Search View/Layout/ScrollRect null/Contents null";
+    const string MenuOptions = "Menu View/Shift null/Menu options null";
     const string Ok = "tap Confirm View/Panel image/Row null/Ok button", Yes = "tap Confirm View/Panel image/Row null/Yes button";
     const string CloseMenu = "tap Menu View/Shift null/Back button";
 
@@ -37,7 +37,7 @@ public class ContentJobsTests
         var h = OnMainScreen(email);
         Do(h, "tap Main View/Play groups button", "key Escape", "key Escape", "tap All Groups View/Add group button",
             "tap All Groups View/Groups null/Contents null/Placeholder(Clone)#0/Group(Clone)", "key Escape", "key Escape",
-            "tap Group View/Add saint button", "tap " + G + "/Placeholder(Clone)#0/Card(Clone)/Background image/Edit button",
+            "tap Group View/Add saint button", "tap " + SearchList + "/Placeholder(Clone)#0/Card(Clone)/Background image/Edit button",
             "tap Group View/Saints null/Contents null/Placeholder(Clone)#0/Player Saint(Clone)", "key Escape", "key Escape");
         return h;
     }
@@ -65,7 +65,7 @@ public class ContentJobsTests
     static string Row(string screen, string list, string text) =>
         Lines(screen, "row " + list + "/").Select(l => l.Substring(4).Split(": ", 2)).First(p => p[1].StartsWith(text))[0];
 
-    static List<string> Options(string screen) => Lines(screen, "button " + M + "/").Select(l => l.Split(": ", 2)[1]).ToList();
+    static List<string> Options(string screen) => Lines(screen, "button " + MenuOptions + "/").Select(l => l.Split(": ", 2)[1]).ToList();
 
     static string CardImage(string screen) => Lines(screen, "image Card Examine View/Card face image: ").Single();
 
@@ -90,12 +90,12 @@ public class ContentJobsTests
     }
 
     [Fact]
-    public void J6_MainScreen_MutationOfTheDay_StartupMessageOncePerVersion()
+    public void MainScreen_MutationOfTheDay_StartupMessageOncePerVersion()
     {
         var h = new Host();
         try
         {
-            string s = h.SignUp("j6@test.io");
+            string s = h.SignUp("main@test.io");
             Assert.Equal("Main Help View", TopView(s)); // first visit: tips, so no startup message
             Assert.DoesNotContain("Welcome, Keeper", s);
 
@@ -119,12 +119,12 @@ public class ContentJobsTests
     }
 
     [Fact]
-    public void J7_Help_FirstRunTipsFrameByFrame_SeeHelpFromMenu_NotShownAgain()
+    public void Help_FirstRunTipsFrameByFrame_SeeHelpFromMenu_NotShownAgain()
     {
         var h = new Host();
         try
         {
-            string s = h.SignUp("j7@test.io");
+            string s = h.SignUp("help@test.io");
             Assert.Equal("Main Help View", TopView(s));
             Assert.Contains("Play groups keeps your groups, their missions and your saints' decks. Tap to go on.", s);
             s = Do(h, "tap Main Help View/Button click through");
@@ -136,13 +136,13 @@ public class ContentJobsTests
             Assert.Equal("All Groups Help View", TopView(Do(h, "tap Main View/Play groups button")));
             Do(h, "key Escape", "key Escape", "tap All Groups View/Add group button");
             Assert.Equal("Group Help View", TopView(Do(h, "tap All Groups View/Groups null/Contents null/Placeholder(Clone)#0/Group(Clone)")));
-            Do(h, "key Escape", "key Escape", "tap Group View/Add saint button", "tap " + G + "/Placeholder(Clone)#0/Card(Clone)/Background image/Edit button");
+            Do(h, "key Escape", "key Escape", "tap Group View/Add saint button", "tap " + SearchList + "/Placeholder(Clone)#0/Card(Clone)/Background image/Edit button");
             Assert.Equal("Player Saint Help View", TopView(Do(h, "tap Group View/Saints null/Contents null/Placeholder(Clone)#0/Player Saint(Clone)")));
             Do(h, "key Escape", "key Escape");
             Assert.Equal("Card Examine Help View", TopView(Do(h, "tap Player Saint View/Saint info image/Saint image/Image")));
             Assert.Equal("Card Examine View", TopView(Do(h, "key Escape", "key Escape")));
 
-            s = Do(h, "tap Card Examine View/Back button", "tap Player Saint View/Menu button", "tap " + M + "/Menu(Clone)#0"); // See Help
+            s = Do(h, "tap Card Examine View/Back button", "tap Player Saint View/Menu button", "tap " + MenuOptions + "/Menu(Clone)#0"); // See Help
             Assert.Equal("Player Saint Help View", TopView(s));
             Assert.Equal("Player Saint View", TopView(Do(h, "key Escape", "key Escape")));
 
@@ -150,39 +150,39 @@ public class ContentJobsTests
             s = Do(h, Ok); // startup message: the main tips were seen
             Assert.Equal("Main View", TopView(s));
             Assert.Equal("All Groups View", TopView(Do(h, "tap Main View/Play groups button")));
-            s = Do(h, "tap All Groups View/Back button", "tap Main View/Menu button", "tap " + M + "/Menu(Clone)#2"); // See Help
+            s = Do(h, "tap All Groups View/Back button", "tap Main View/Menu button", "tap " + MenuOptions + "/Menu(Clone)#2"); // See Help
             Assert.Equal("Main Help View", TopView(s));
         }
         finally { h.Dispose(); }
     }
 
     [Fact]
-    public void J8_Gallery_CardsUnderTypeHeaders_HeaderToggles_CollapseClosesAll()
+    public void Gallery_CardsUnderTypeHeaders_HeaderToggles_CollapseClosesAll()
     {
-        using var h = OnMainScreen("j8@test.io");
+        using var h = OnMainScreen("gallery@test.io");
         string s = Do(h, "tap Main View/Gallery button");
-        Assert.Equal(Headers, Rows(s, G));
+        Assert.Equal(Headers, Rows(s, SearchList));
 
-        s = Do(h, "tap " + G + "/Placeholder(Clone)#0/Card Header(Clone)");
+        s = Do(h, "tap " + SearchList + "/Placeholder(Clone)#0/Card Header(Clone)");
         Assert.Equal(new[] { "Saints", "Sister Maren | Saint | Core", "Brother Tavish | Saint | Core", "Abbess Ilse | Saint | Tidebound", "Fleeting Fragments" },
-            Rows(s, G).Take(5));
-        Assert.Equal(Headers, Rows(Do(h, "tap " + G + "/Placeholder(Clone)#0/Card Header(Clone)"), G));
+            Rows(s, SearchList).Take(5));
+        Assert.Equal(Headers, Rows(Do(h, "tap " + SearchList + "/Placeholder(Clone)#0/Card Header(Clone)"), SearchList));
 
-        for (int i = Headers.Length - 1; i >= 0; i--) s = Do(h, "tap " + G + "/Placeholder(Clone)#" + i + "/Card Header(Clone)");
-        List<string> rows = Rows(s, G);
+        for (int i = Headers.Length - 1; i >= 0; i--) s = Do(h, "tap " + SearchList + "/Placeholder(Clone)#" + i + "/Card Header(Clone)");
+        List<string> rows = Rows(s, SearchList);
         Assert.Equal(Headers.Length + ContentManager.I.allCardsRC.Count, rows.Count);
         Assert.Equal(Headers, rows.Where(Headers.Contains));
 
-        Assert.Equal(Headers, Rows(Do(h, "tap Generic Search View/Layout/Collapse button"), G));
+        Assert.Equal(Headers, Rows(Do(h, "tap Generic Search View/Layout/Collapse button"), SearchList));
     }
 
     [Fact]
-    public void J9_CardExamine_FrontBackSwipeAmountBack()
+    public void CardExamine_FrontBackSwipeAmountBack()
     {
-        using var h = ToSaint("j9@test.io");
+        using var h = ToSaint("examine@test.io");
         string s = Do(h, "tap Player Saint View/Edit cards button");
-        s = Do(h, "tap " + Row(s, G, "Deaths") + "/Card Header(Clone)");
-        string hearth = Row(s, G, "Cold Hearth");
+        s = Do(h, "tap " + Row(s, SearchList, "Deaths") + "/Card Header(Clone)");
+        string hearth = Row(s, SearchList, "Cold Hearth");
         Do(h, "tap " + hearth + "/Card(Clone)/Background image/Edit button", "tap " + hearth + "/Card(Clone)/Background image/Edit button");
         s = Do(h, "tap " + hearth + "/Card(Clone)", "key Escape", "key Escape");
         Assert.Equal("Card Examine View", TopView(s));
@@ -199,8 +199,8 @@ public class ContentJobsTests
         s = Do(h, "tap Card Examine View/Back button");
         Assert.Equal("Generic Search View", TopView(s));
         Assert.True(shown == null); // released with its texture
-        s = Do(h, "tap " + Row(s, G, "Gifts") + "/Card Header(Clone)");
-        s = Do(h, "tap " + Row(s, G, "Promise of Embers") + "/Card(Clone)"); // an override image: no back
+        s = Do(h, "tap " + Row(s, SearchList, "Gifts") + "/Card Header(Clone)");
+        s = Do(h, "tap " + Row(s, SearchList, "Promise of Embers") + "/Card(Clone)"); // an override image: no back
         Assert.Contains("sprite 512x717", CardImage(s));
         Assert.DoesNotContain("Switch sides", s);
         Assert.Contains("text: <color=#777777>x 0", s);
@@ -209,17 +209,17 @@ public class ContentJobsTests
         var steady = ContentManager.I.allCardsRC.Cast<CardBaseRuntimeModel>().First(c => c.CardData.displayName == "Steady Hands");
         File.Delete(steady.BackImageFilePath);
         s = Do(h, "tap Card Examine View/Back button");
-        s = Do(h, "tap " + Row(s, G, "Steady Hands") + "/Card(Clone)");
+        s = Do(h, "tap " + Row(s, SearchList, "Steady Hands") + "/Card(Clone)");
         Assert.Contains("sprite 512x717", CardImage(s));
         Assert.DoesNotContain("Switch sides", s);
         Assert.Contains("text: <color=#777777>x 0", s);
     }
 
     [Fact]
-    public void J10_QuickReference_TextWithIcons_HintWithoutFile_PdfOpensRulebook()
+    public void QuickReference_TextWithIcons_HintWithoutFile_PdfOpensRulebook()
     {
-        using var h = OnMainScreen("j10@test.io");
-        string s = Do(h, "tap Main View/Menu button", "tap " + M + "/Menu(Clone)#3");
+        using var h = OnMainScreen("qr@test.io");
+        string s = Do(h, "tap Main View/Menu button", "tap " + MenuOptions + "/Menu(Clone)#3");
         Assert.Equal("Quick Reference View", TopView(s));
         Assert.Contains("text: ROUND\\n1. Draw up to your <color=white><sprite name=\"spr inline icon hand size\"></color>.", s);
         Assert.DoesNotContain("[[", s);
@@ -230,14 +230,14 @@ public class ContentJobsTests
         Assert.EndsWith("/Rulebook.pdf", EngineHost.OpenedUrls.Last());
 
         File.Delete(Data(h, "qr"));
-        s = Do(h, "tap Quick Reference View/Back button", "tap Main View/Menu button", "tap " + M + "/Menu(Clone)#3");
+        s = Do(h, "tap Quick Reference View/Back button", "tap Main View/Menu button", "tap " + MenuOptions + "/Menu(Clone)#3");
         Assert.Contains("text: Couldn't find reference data. Try downloading data again on main screen.", s);
     }
 
     [Fact]
-    public void J11_Menus_OwnOptionsPerScreen_PdfsAndBugReportAskFirst()
+    public void Menus_OwnOptionsPerScreen_PdfsAndBugReportAskFirst()
     {
-        using var h = OnMainScreen("j11@test.io");
+        using var h = OnMainScreen("menus@test.io");
         string[] play = { "See Help", "Quick Reference", "Download PDFs", "Report a Bug" };
         Assert.Equal(new[] { "Re-Download Data", "Re-Download\\nImage Packages", "See Help", "Quick Reference", "Download PDFs", "Report a Bug", "Logout" },
             Options(Do(h, "tap Main View/Menu button")));
@@ -246,19 +246,19 @@ public class ContentJobsTests
             Options(Do(h, CloseMenu, "tap All Groups View/Gallery button", "tap Generic Search View/Menu button")));
 
         int urls = EngineHost.OpenedUrls.Count;
-        string s = Do(h, "tap " + M + "/Menu(Clone)#1");
+        string s = Do(h, "tap " + MenuOptions + "/Menu(Clone)#1");
         Assert.Equal("Confirm View", TopView(s));
         Assert.Contains("text: Go To Download Page", s);
         Assert.Equal("Generic Search View", TopView(Do(h, "tap Confirm View/Panel image/Row null/No button")));
         Assert.Equal(urls, EngineHost.OpenedUrls.Count);
-        Assert.Equal("Generic Search View", TopView(Do(h, "tap Generic Search View/Menu button", "tap " + M + "/Menu(Clone)#1", Yes)));
+        Assert.Equal("Generic Search View", TopView(Do(h, "tap Generic Search View/Menu button", "tap " + MenuOptions + "/Menu(Clone)#1", Yes)));
         Assert.Equal(urls + 1, EngineHost.OpenedUrls.Count);
 
-        Do(h, "tap " + G + "/Placeholder(Clone)#0/Card Header(Clone)", "tap " + G + "/Placeholder(Clone)#1/Card(Clone)", "key Escape", "key Escape");
+        Do(h, "tap " + SearchList + "/Placeholder(Clone)#0/Card Header(Clone)", "tap " + SearchList + "/Placeholder(Clone)#1/Card(Clone)", "key Escape", "key Escape");
         Assert.Equal(play, Options(Do(h, "tap Card Examine View/Menu button")));
-        Do(h, "tap " + M + "/Menu(Clone)#1"); // Quick Reference
+        Do(h, "tap " + MenuOptions + "/Menu(Clone)#1"); // Quick Reference
         Assert.Equal(new[] { "Report a Bug" }, Options(Do(h, "tap Quick Reference View/Menu button")));
-        s = Do(h, "tap " + M + "/Menu(Clone)");
+        s = Do(h, "tap " + MenuOptions + "/Menu(Clone)");
         Assert.Contains("text: Report a Bug?", s);
         Assert.Equal("Quick Reference View", TopView(Do(h, Yes)));
         string mail = EngineHost.OpenedUrls.Last();
@@ -268,27 +268,27 @@ public class ContentJobsTests
     }
 
     [Fact]
-    public void J12_ReDownload_DataWithProgressShowsNewContent_ImagePackagesAfterYes()
+    public void ReDownload_DataWithProgressShowsNewContent_ImagePackagesAfterYes()
     {
-        var h = OnMainScreen("j12@test.io");
+        var h = OnMainScreen("redownload@test.io");
         try
         {
             File.WriteAllText(Data(h, "database.json"), File.ReadAllText(Data(h, "database.json")).Replace("Sister Maren", "Sister Stale"));
             h = h.Restart();
-            string s = Do(h, Ok, "tap Main View/Gallery button", "tap " + G + "/Placeholder(Clone)#0/Card Header(Clone)");
-            Assert.Contains("Sister Stale | Saint | Core", Rows(s, G));
+            string s = Do(h, Ok, "tap Main View/Gallery button", "tap " + SearchList + "/Placeholder(Clone)#0/Card Header(Clone)");
+            Assert.Contains("Sister Stale | Saint | Core", Rows(s, SearchList));
 
             Do(h, "tap Generic Search View/Back button", "tap Main View/Menu button");
-            s = TapNow(h, M + "/Menu(Clone)#0"); // Re-Download Data
+            s = TapNow(h, MenuOptions + "/Menu(Clone)#0"); // Re-Download Data
             Assert.Equal("Overlay View", TopView(s));
             Assert.Contains("text: DOWNLOADING DATA\ntext: 0%", s.Replace("\r", ""));
-            s = Do(h, "wait 1", "tap Main View/Gallery button", "tap " + G + "/Placeholder(Clone)#0/Card Header(Clone)");
+            s = Do(h, "wait 1", "tap Main View/Gallery button", "tap " + SearchList + "/Placeholder(Clone)#0/Card Header(Clone)");
             Assert.Equal("Generic Search View", TopView(s));
-            Assert.Contains("Sister Maren | Saint | Core", Rows(s, G));
+            Assert.Contains("Sister Maren | Saint | Core", Rows(s, SearchList));
 
             string[] images = { Data(h, "Images/Front_0001.png"), Data(h, "Images/Front_0003.png") }; // one of each package
             foreach (string f in images) File.Delete(f);
-            s = Do(h, "tap Generic Search View/Back button", "tap Main View/Menu button", "tap " + M + "/Menu(Clone)#1");
+            s = Do(h, "tap Generic Search View/Back button", "tap Main View/Menu button", "tap " + MenuOptions + "/Menu(Clone)#1");
             Assert.Contains("text: Re-Download Images", s);
             s = TapNow(h, "Confirm View/Panel image/Row null/Yes button");
             Assert.Contains("text: DOWNLOADING IMAGES\ntext: 0%", s.Replace("\r", ""));
@@ -299,7 +299,7 @@ public class ContentJobsTests
     }
 
     [Fact]
-    public void J23_FrameRate_IdleFallsTo15Then4_InputRestores()
+    public void FrameRate_IdleFallsTo15Then4_InputRestores()
     {
         using var h = new Host();
         Assert.EndsWith("target frame rate: 15", Do(h, "wait 5"));
@@ -342,20 +342,20 @@ public class ContentJobsTests
     {
         using var h = ToSaint("list@test.io");
         string s = Do(h, "tap Player Saint View/Edit cards button");
-        Assert.Equal(Headers.Skip(1).Take(12), Rows(s, G)); // hand cards only: no Saints, no Missions
-        s = Do(h, "tap " + Row(s, G, "Gifts") + "/Card Header(Clone)");
+        Assert.Equal(Headers.Skip(1).Take(12), Rows(s, SearchList)); // hand cards only: no Saints, no Missions
+        s = Do(h, "tap " + Row(s, SearchList, "Gifts") + "/Card Header(Clone)");
         Assert.Equal(new[] { "Steady Hands", "Clear Sight", "Deep Breath", "Promise of Embers" }, // Body, Mind, Rage, Soul
-            Rows(s, G).SkipWhile(r => r != "Gifts").Skip(1).Take(4).Select(r => r.Split(" <color")[0]));
-        Do(h, "tap " + Row(s, G, "Steady Hands") + "/Card(Clone)/Background image/Edit button",
-            "tap " + Row(s, G, "Clear Sight") + "/Card(Clone)/Background image/Edit button");
+            Rows(s, SearchList).SkipWhile(r => r != "Gifts").Skip(1).Take(4).Select(r => r.Split(" <color")[0]));
+        Do(h, "tap " + Row(s, SearchList, "Steady Hands") + "/Card(Clone)/Background image/Edit button",
+            "tap " + Row(s, SearchList, "Clear Sight") + "/Card(Clone)/Background image/Edit button");
 
         s = Do(h, "tap Generic Search View/Back button");
         Assert.Equal(new[] { "Steady Hands", "Clear Sight" }, Rows(s, "Player Saint View/Cards null").Select(r => r.Split(" | ")[0]));
 
         s = Do(h, "tap Player Saint View/Gallery button");
-        s = Do(h, "tap " + Row(s, G, "Missions") + "/Card Header(Clone)");
+        s = Do(h, "tap " + Row(s, SearchList, "Missions") + "/Card Header(Clone)");
         Assert.Equal(new[] { "Light the Beacons", "Hold the Gate", "Silence the Choir", "Raise the Bells" }, // mission rows
-            Rows(s, G).SkipWhile(r => r != "Missions").Skip(1));
+            Rows(s, SearchList).SkipWhile(r => r != "Missions").Skip(1));
     }
 
     [Fact]
@@ -372,7 +372,7 @@ public class ContentJobsTests
         help.Present();      // already displaying: ignored
         HostSession.SettleEngine();
         Assert.Same(help, ViewStackManager.I.CurrentHelpView);
-        Assert.Equal("Main Canvas", help.transform.parent.name); // on top of the canvas while shown
+        Assert.Equal(HostSession.CanvasName, help.transform.parent.name); // on top of the canvas while shown
         Assert.Equal((1f, 0f), (Frame(0).alpha, Frame(1).alpha));
         Assert.Equal(1, PlayerPrefs.GetInt("HELP_Main", 0)); // seen once the first step is done
         Assert.False(help.NeedsFirstRun());

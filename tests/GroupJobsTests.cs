@@ -12,7 +12,7 @@ using ZALDELIA.Solvivia;
 
 namespace Solvivia.Tests;
 
-/// <summary>Play groups, joining, the group and saint screens and deck editing (J13–J21), through the host.</summary>
+/// <summary>Play groups, joining, the group and saint screens and deck editing, through the host.</summary>
 public class GroupJobsTests
 {
     const string Rows = "All Groups View/Groups null/Contents null/Placeholder(Clone)#";
@@ -76,7 +76,7 @@ public class GroupJobsTests
     static string Minus(int i) => "tap " + Pick(i) + "/Background image/Delete button";
 
     [Fact]
-    public void J13_AddGroup_ListsNewGroupWithFreshKeySavedLocallyAndInDb()
+    public void AddGroup_ListsNewGroupWithFreshKeySavedLocallyAndInDb()
     {
         using var h = GroupsScreen(new Host());
         string s = h.Do("tap All Groups View/Add group button", "tap All Groups View/Add group button");
@@ -96,7 +96,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J14_JoinWithKey_BringsGroupWithItsSaintsAndCards()
+    public void JoinWithKey_BringsGroupWithItsSaintsAndCards()
     {
         var first = new Host();
         string key = SharedGroup(first);
@@ -120,7 +120,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J15_LeaveGroup_GoneFromListSaveAndBothDbLinks()
+    public void LeaveGroup_GoneFromListSaveAndBothDbLinks()
     {
         using var h = GroupsScreen(new Host());
         h.Do("tap All Groups View/Add group button");
@@ -135,7 +135,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J16_GroupScreen_ChapterItsMissionsResultAndSplash()
+    public void GroupScreen_ChapterItsMissionsResultAndSplash()
     {
         using var h = GroupsScreen(new Host());
         string key = NewGroupOpened(h);
@@ -169,7 +169,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J17_EditName_EmptyIgnored_SameCloses_NewSavedAndShown()
+    public void EditName_EmptyIgnored_SameCloses_NewSavedAndShown()
     {
         const string name = "Edit Name View/Panel image/Display name inputField", ok = "tap Edit Name View/Panel image/Row null/Ok button";
         using var h = GroupsScreen(new Host());
@@ -191,7 +191,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J18_AddSaint_PickedCardBecomesSaintSavedLocallyAndInDb()
+    public void AddSaint_PickedCardBecomesSaintSavedLocallyAndInDb()
     {
         using var h = GroupsScreen(new Host());
         NewGroupOpened(h);
@@ -217,7 +217,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J19_RetireSaint_NoClosesRow_YesRemovesEverywhere()
+    public void RetireSaint_NoClosesRow_YesRemovesEverywhere()
     {
         string edit = "tap " + Saint(0) + "/Background image/Edit button", retire = "tap " + Saint(0) + "/Retrire saint button";
         using var h = GroupsScreen(new Host());
@@ -238,7 +238,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J20_SaintScreen_NameProfessionImageStatsDeck_EditOnlyForOwner()
+    public void SaintScreen_NameProfessionImageStatsDeck_EditOnlyForOwner()
     {
         const string info = "Player Saint View/Saint info image/";
         var first = new Host();
@@ -251,11 +251,11 @@ public class GroupJobsTests
                 Find<Image>(info + "Stat " + p + " image/Die face image/Die image").sprite.name.Replace("Die ", "")));
         Assert.Equal("9E699FFF".HexToColor(), Find<Image>(info + "Stat upper image").color);
         Assert.Equal("412448FF".HexToColor(), Find<Image>(info + "Stat upper image/Die face image/Die image").color);
-        Sprite image = Find<Image>(info + "Saint image/Image").sprite;
-        Assert.Equal(new Rect(0, 0, 512, 717), image.rect);
+        Sprite saintSprite = Find<Image>(info + "Saint image/Image").sprite;
+        Assert.Equal(new Rect(0, 0, 512, 717), saintSprite.rect);
         Assert.StartsWith("Steady Hands |", RowTexts(s, "Player Saint View/").Single());
         first.Do("tap Player Saint View/Back button", "tap " + Saint(0));
-        Assert.True(image == null); // released with its texture
+        Assert.True(saintSprite == null); // released with its texture
         first.Dispose();
 
         using var second = GroupsScreen(new Host(first.Dir, "data2"), "bo@x.io");
@@ -266,7 +266,7 @@ public class GroupJobsTests
     }
 
     [Fact]
-    public void J21_DeckEditing_PlusMinusCountsAndSlideDelete_Saved()
+    public void DeckEditing_PlusMinusCountsAndSlideDelete_Saved()
     {
         using var h = GroupsScreen(new Host());
         NewGroupOpened(h);

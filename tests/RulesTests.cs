@@ -71,9 +71,9 @@ class Node : BaseRuntimeModel
         _dataHierPathPrefixNoParent = noParentPrefix;
         _overrideDataHierName = overrideName;
     }
-    public bool Merge(ref bool s, ref string l, string r) => UpdateIfNeeded(ref s, ref l, r);
-    public bool Merge(ref bool s, ref List<string> l, List<string> r) => UpdateIfNeeded(ref s, ref l, r);
-    public bool Merge(ref bool s, ref Dictionary<string, string> l, Dictionary<string, string> r) => UpdateIfNeeded(ref s, ref l, r);
+    public bool Merge(ref bool shouldUpdate, ref string local, string remote) => UpdateIfNeeded(ref shouldUpdate, ref local, remote);
+    public bool Merge(ref bool shouldUpdate, ref List<string> local, List<string> remote) => UpdateIfNeeded(ref shouldUpdate, ref local, remote);
+    public bool Merge(ref bool shouldUpdate, ref Dictionary<string, string> local, Dictionary<string, string> remote) => UpdateIfNeeded(ref shouldUpdate, ref local, remote);
 }
 
 public class RuntimeModelTests
@@ -96,27 +96,27 @@ public class RuntimeModelTests
     public void UpdateIfNeeded_CopiesOnlyWhenDifferent()
     {
         var n = new Node(null, "n");
-        bool s = false;
+        bool shouldUpdate = false;
         string text = "a";
-        Assert.False(n.Merge(ref s, ref text, "a"));
-        Assert.True(n.Merge(ref s, ref text, "b") && s);
+        Assert.False(n.Merge(ref shouldUpdate, ref text, "a"));
+        Assert.True(n.Merge(ref shouldUpdate, ref text, "b") && shouldUpdate);
         Assert.Equal("b", text);
 
         List<string> list = new List<string> { "1", "2" }, same = new List<string> { "1", "2" }, swapped = new List<string> { "2", "1" };
-        s = false;
-        Assert.False(n.Merge(ref s, ref list, same));
+        shouldUpdate = false;
+        Assert.False(n.Merge(ref shouldUpdate, ref list, same));
         Assert.NotSame(same, list);
-        Assert.True(n.Merge(ref s, ref list, swapped)); // order counts
+        Assert.True(n.Merge(ref shouldUpdate, ref list, swapped)); // order counts
         Assert.Same(swapped, list);
         List<string> none = null;
-        s = false;
-        Assert.True(n.Merge(ref s, ref none, new List<string>())); // null is not empty
+        shouldUpdate = false;
+        Assert.True(n.Merge(ref shouldUpdate, ref none, new List<string>())); // null is not empty
 
         var dict = new Dictionary<string, string> { { "a", "1" }, { "b", "2" } };
-        s = false;
-        Assert.False(n.Merge(ref s, ref dict, new Dictionary<string, string> { { "b", "2" }, { "a", "1" } }));
+        shouldUpdate = false;
+        Assert.False(n.Merge(ref shouldUpdate, ref dict, new Dictionary<string, string> { { "b", "2" }, { "a", "1" } }));
         var changed = new Dictionary<string, string> { { "a", "1" }, { "b", "3" } };
-        Assert.True(n.Merge(ref s, ref dict, changed));
+        Assert.True(n.Merge(ref shouldUpdate, ref dict, changed));
         Assert.Same(changed, dict);
     }
 }

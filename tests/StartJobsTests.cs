@@ -10,7 +10,7 @@ using ZALDELIA.Solvivia;
 
 namespace Solvivia.Tests;
 
-/// <summary>Start, account, login, forgot password, logout, back navigation and restart (J1-J5, J22, J24).</summary>
+/// <summary>Start, account, login, forgot password, logout, back navigation and restart.</summary>
 public class StartJobsTests
 {
     const string Create = "Create Account View/Panel image/";
@@ -20,8 +20,7 @@ public class StartJobsTests
 
     static T Find<T>(string path) where T : Component
     {
-        string error;
-        return HostSession.Resolve(path, out error).GetComponent<T>();
+        return HostSession.Resolve(path, out _).GetComponent<T>();
     }
 
     /// <summary>A loopback URL whose port nothing listens on: a connection to it is refused.</summary>
@@ -56,31 +55,31 @@ public class StartJobsTests
     [InlineData(1080, 1920, 420f, RuntimePlatform.WindowsPlayer, "\"ZALDELIA_UISize\":60", DisplayType.PortraitLarge, 40)]
     // a stored landscape preference without a landscape scene; the stored UI size of a second start
     [InlineData(1536, 2048, 264f, RuntimePlatform.Android, "\"ZALDELIA_APOC_VER_2\":1,\"ZALDELIA_DisplayType\":1,\"ZALDELIA_UISize\":60", DisplayType.PortraitLarge, 60)]
-    public void J1_Start_ChoosesLayoutLoadsContentShowsStart(int w, int hgt, float dpi, RuntimePlatform platform, string storedInts, DisplayType layout, int uiSize)
+    public void Start_ChoosesLayoutLoadsContentShowsStart(int width, int height, float dpi, RuntimePlatform platform, string storedInts, DisplayType layout, int uiSize)
     {
         string dir = Path.Combine(Path.GetTempPath(), "solvivia-test-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         if (storedInts != null) File.WriteAllText(Path.Combine(dir, "data.prefs.json"), "{\"ints\":{" + storedInts + "}}");
-        using var s = new HostSession(Path.Combine(dir, "data"), Path.Combine(dir, "db.json"), w, hgt, dpi, null, platform, settle: false);
+        using var session = new HostSession(Path.Combine(dir, "data"), Path.Combine(dir, "db.json"), width, height, dpi, null, platform, settle: false);
 
         HostSession.RunFrames(0.1f);
-        Assert.Contains("CHECKING FOR NEW PACKAGES", s.Screen());
-        s.Settle();
-        string screen = s.Screen();
+        Assert.Contains("CHECKING FOR NEW PACKAGES", session.Screen());
+        session.Settle();
+        string screen = session.Screen();
         Assert.StartsWith("== Start View ==", screen);
         Assert.DoesNotContain("Overlay View", screen);
         Assert.Equal(layout, AppManager.I.displayType);
         Assert.True(File.Exists(Path.Combine(dir, "data", "database.json")));
         Assert.NotEmpty(ContentManager.I.allCardsRC);
 
-        s.Run("tap Start View/Create account button");
-        s.Run("tap " + Create + "Row null/Ok button");
-        Assert.Contains("All three input fields must be populated.", s.Screen());
+        session.Run("tap Start View/Create account button");
+        session.Run("tap " + Create + "Row null/Ok button");
+        Assert.Contains("All three input fields must be populated.", session.Screen());
         Assert.Equal(uiSize, Find<RectTransform>("Confirm View/Panel image/Row null").sizeDelta.y);
     }
 
     [Fact]
-    public void J2_CreateAccount_ValidatesThenOpensMainAndRemembersUser()
+    public void CreateAccount_ValidatesThenOpensMainAndRemembersUser()
     {
         using var first = new Host();
         first.SignUp("taken@mail.io");
@@ -112,7 +111,7 @@ public class StartJobsTests
     }
 
     [Fact]
-    public void J3_Login_ValidatesThenOpensMainAndPrefillsEmail()
+    public void Login_ValidatesThenOpensMainAndPrefillsEmail()
     {
         using var first = new Host();
         first.SignUp("user@mail.io", "password1");
@@ -147,7 +146,7 @@ public class StartJobsTests
     }
 
     [Fact]
-    public void J4_ForgotPassword_ValidatesAndReportsUnknownOrSent()
+    public void ForgotPassword_ValidatesAndReportsUnknownOrSent()
     {
         using var first = new Host();
         first.SignUp("known@mail.io");
@@ -177,7 +176,7 @@ public class StartJobsTests
     }
 
     [Fact]
-    public void J5_Logout_NoKeepsUser_YesShowsStartAndForgetsUser()
+    public void Logout_NoKeepsUser_YesShowsStartAndForgetsUser()
     {
         using var h = new Host();
         h.SignUp("out@mail.io");
@@ -199,7 +198,7 @@ public class StartJobsTests
     }
 
     [Fact]
-    public void J22_EscapeAndBack_GoBackOneScreenEach()
+    public void EscapeAndBack_GoBackOneScreenEach()
     {
         using var h = new Host();
         h.SignUp("nav@mail.io");
@@ -222,7 +221,7 @@ public class StartJobsTests
     }
 
     [Fact]
-    public void J24_Restart_OpensMainWithGroupsAndSaintsKept()
+    public void Restart_OpensMainWithGroupsAndSaintsKept()
     {
         using var h = new Host();
         h.SignUp("keep@mail.io");
