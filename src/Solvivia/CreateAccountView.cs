@@ -160,13 +160,13 @@ namespace ZALDELIA.Solvivia
 
                 if (authResponse == null)
                 {
-                    Debug.LogFormat("LoginView.ProcessLogin -> Unknown error, response evaluated to null.");
+                    Debug.LogFormat("CreateAccountView.ProcessCreateAccount -> Unknown error, response evaluated to null.");
                     GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk("Create Account Failed", string.Format("Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{0}</b>\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.", AppManager.SupportEmailAddress), null);
                 }
                 else if (authResponse.error != null && authResponse.error.message != null)
                 {
-                    Debug.LogFormat("LoginView.ProcessLogin -> Known error -> {0}", authResponse.error.message);
+                    Debug.LogFormat("CreateAccountView.ProcessCreateAccount -> Known error -> {0}", authResponse.error.message);
                     // The response signals an existing account with a message containing
                     // EMAIL_EXISTS. That case gets a hint to use the forgot-password button.
                     if (authResponse.error.message.Contains("EMAIL_EXISTS"))
@@ -221,7 +221,7 @@ namespace ZALDELIA.Solvivia
                 }
                 else
                 {
-                    Debug.LogFormat("LoginView.ProcessLogin -> Unknown error, no idToken was recieved.");
+                    Debug.LogFormat("CreateAccountView.ProcessCreateAccount -> Unknown error, no idToken was recieved.");
                     GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk("Create Account Failed", string.Format("Oops, there was an unknown problem logging in. If you have a connection and this problem persists, please log a bug with <b>{0}</b>\r\n\r\nIf this is your first time opening the app you'll need to connect and login successfully at least once. After that the app will work offline as needed.", AppManager.SupportEmailAddress), null);
                 }

@@ -75,7 +75,7 @@ namespace ZALDELIA.Solvivia
                 } catch {
                 }
                 if( response == null ) {
-                    Debug.LogFormat("LoginView.ProcessLogin -> Unknown error, response evaluated to null.");
+                    Debug.LogFormat("ForgotLoginView.ProcessForgotLogin -> Unknown error, response evaluated to null.");
                     GeneralPresenter.I.HideOverlay();
                     GeneralPresenter.I.PresentMessageOk(
                             "Forget Login Failed",
@@ -83,7 +83,7 @@ namespace ZALDELIA.Solvivia
                         );
                 } else {
                     if( response.error != null && response.error.message != null ) {
-                        Debug.LogFormat("LoginView.ProcessLogin -> Known error -> {0}", response.error.message);
+                        Debug.LogFormat("ForgotLoginView.ProcessForgotLogin -> Known error -> {0}", response.error.message);
                         // A message containing EMAIL_NOT_FOUND gets a specific message; any other
                         // error message gets the generic one.
                         if( response.error.message.Contains( "EMAIL_NOT_FOUND" ) ) {
